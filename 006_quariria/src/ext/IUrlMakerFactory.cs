@@ -1,0 +1,10 @@
+namespace quariria.ext
+{
+	/// <summary>
+	/// Creates the URL builder.
+	/// </summary>
+	public interface IUrlMakerFactory
+	{
+		IUrlMaker GetUrlMakerObject();
+	}
+}

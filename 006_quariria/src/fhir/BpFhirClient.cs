@@ -1,0 +1,45 @@
+using Hl7.Fhir.Rest;
+using Hl7.Fhir.Serialization;
+
+namespace quariria.fhir
+{
+    /// <summary>
+    /// Base for directory clients: each subclass returns a client whose requests carry its own
+    /// credentials and the x-federation header.
+    /// </summary>
+    internal abstract class BpFhirClient
+    {
+        public readonly string _baseUri;
+
+        internal BpFhirClient(string baseUri)
+        {
+            _baseUri = baseUri;
+            // The field is assigned before this check, but a throw here means no instance is
+            // produced.
+            if (string.IsNullOrWhiteSpace(baseUri)) throw new System.ArgumentNullException("Base URI must be specified!");
+        }
+        internal virtual FhirClient GetFhirClient()
+        {
+            return NewClient();
+        }
+
+        private FhirClient NewClient()
+        {
+            return new FhirClient(_baseUri, false)
+            {
+                PreferredFormat = ResourceFormat.Json,
+                ParserSettings = NewParsor()
+            };
+        }
+        private ParserSettings NewParsor()
+        {
+            // Lenient parsing, so members or enum values the directory adds beyond the R4 model
+            // don't fail the whole search.
+            return new ParserSettings()
+            {
+                AcceptUnknownMembers = true,
+                AllowUnrecognizedEnums = true
+            };
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using Hl7.Fhir.Rest;
+using System;
+using System.Security.Cryptography.X509Certificates;
+
+namespace quariria.fhir
+{
+    internal class BpFhirClientNash : BpFhirClient
+    {
+        public readonly X509Certificate _nashCertificate;
+
+        internal BpFhirClientNash(string baseUri, X509Certificate nashCertificate) : base(baseUri)
+        {
+            _nashCertificate = nashCertificate;
+            // A null certificate fails here, so GetFhirClient only returns null if the field is
+            // cleared some other way.
+            if (_nashCertificate == null) throw new InvalidOperationException("No certificate details set for the FHIR Directory Provider!");
+        }
+
+        internal override FhirClient GetFhirClient()
+        {
+            if (_nashCertificate == null) return null;
+            FhirClient fhirClient = base.GetFhirClient();
+            fhirClient.OnBeforeRequest += (sender, e) =>
+            {
+                // The certificate is attached per request as a TLS client certificate; it is never
+                // sent as a header.
+                e.RawRequest.ClientCertificates.Add(_nashCertificate);
+                e.RawRequest.Headers.Add("x-federation", "true");
+            };
+            return fhirClient;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace quariria.healthidentifiers {
+	using model;
+
+	public class AddressUnitType : DataItem {
+		private string _code = "";
+
+		public string Code {
+			get => _code;
+
+			set {
+				if (value != _code) {
+					_code = value;
+				}
+			}
+		}
+
+		public override string ToString() {
+			return $@"{_name} - {_code}";
+		}
+
+		public override string[] ToStringArray(int columnMode)
+		{
+			return new[] { _name, Code };
+		}
+	}
+}

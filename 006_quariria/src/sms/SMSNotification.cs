@@ -1,0 +1,7 @@
+using System.Web.Services;
+
+namespace quariria.sms
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.3038")]
+    public delegate void GetRepliesCompletedEventHandler(object sender, GetRepliesCompletedEventArgs e);
+}
