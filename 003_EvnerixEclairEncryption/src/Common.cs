@@ -46,7 +46,7 @@ namespace Evnerix.Eclair.Encryption
 
 
                 //get bytes for source
-                byte[] SourceByteArray = Encoding.ASCII.GetBytes(Source);
+                byte[] SourceByteArray = Encoding.UTF8.GetBytes(Source);
 
                 //Create the encryption service provider
                 byte[] legalKey = GetLegalKey(SharedKey);
