@@ -14,6 +14,7 @@ using System.Security.Permissions;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.ServiceModel.Channels;
+using ElroDor;
 namespace LorviTor
 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.1")]
