@@ -13,7 +13,7 @@ namespace ContextManagerLib {
     [ClassInterface(ClassInterfaceType.None)]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     [ComImport()]
-    public class ContextManagerClass : IContextManager, ContextManager, IContextManagerEvents_Event {
+    public partial class ContextManagerClass : IContextManager, ContextManager, IContextManagerEvents_Event {
         
         /// -> 1
         [MethodImpl(MethodImplOptions.InternalCall)]
