@@ -17,6 +17,7 @@ namespace Example
 
         private static int Main(string[] args)
         {
+            AddPdf();
             AddEncryption();
             AddLog();
 
