@@ -150,6 +150,7 @@ internal unsafe partial class Module1
         return SUCCESS;
     }
 
+    /// <summary>Closes the document that this thread holds open; flags is not read.</summary>
     internal static void L_FreeThreadData(int flags)
     {
         threadDocument?.Dispose();
