@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using GP2GP;
+using GP2GP.Utility;
 using ePrescribing;
 
 namespace eDischarge

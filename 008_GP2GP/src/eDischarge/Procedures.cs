@@ -36,7 +36,7 @@ namespace eDischarge {
             sectionCode = new Code {
                 code = SEC_CODE,
                 displayName = SEC_TITLE,
-                codeSystem = Toolkit.CODE_SYSTEM_LOINC,
+                codeSystem = GP2GP.Constants.LOINC,
                 codeSystemName = "LOINC STATIC"
             };
             templates.Add(new Template { oid = SEC_TEMPLATE });

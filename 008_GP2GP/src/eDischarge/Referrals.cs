@@ -31,7 +31,7 @@ namespace eDischarge {
         private void SetUpL3() {
             // Infrastructure
             title = SEC_TITLE;
-            sectionCode = new Code { code = SEC_CODE, displayName = SEC_TITLE, codeSystem = Toolkit.CODE_SYSTEM_LOINC, codeSystemName = "LOINC STATIC" };
+            sectionCode = new Code { code = SEC_CODE, displayName = SEC_TITLE, codeSystem = GP2GP.Constants.LOINC, codeSystemName = "LOINC STATIC" };
             templates.Add(new Template { oid = SEC_TEMPLATE });
         }
 

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Collections;
 using System.Collections.ObjectModel;
+using GP2GP;
+using GP2GP.Utility;
 
 namespace ePrescribing
 {

@@ -124,7 +124,7 @@ namespace ePrescribing {
             headerTemplateVersion = VERSION_NO;
             _prescription = new Prescription();
             batchNo = String.Empty;
-            code = new Code { code = DOCUMENT_CODE_CODE, codeSystem = Toolkit.CODE_SYSTEM_LOINC, codeSystemName = DOCUMENT_CODE_SYSTEM_NAME, displayName = DOCUMENT_CODE_DISPLAY_NAME };
+            code = new Code { code = DOCUMENT_CODE_CODE, codeSystem = Constants.LOINC, codeSystemName = DOCUMENT_CODE_SYSTEM_NAME, displayName = DOCUMENT_CODE_DISPLAY_NAME };
             confidentialityCode = new Code { code = CONFIDENTIALITY_CODE, codeSystem = CONFIDENTIALITY_CODE_SYSTEM };
             consolidatedSCID = new List<string>();
             documentDate = DateTime.Now;

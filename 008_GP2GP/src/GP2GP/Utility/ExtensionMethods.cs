@@ -273,7 +273,7 @@ namespace GP2GP.Utility
 
       #region Value and Code Display Formatting for Extensions
 
-      public static string dateDisplayFormatter(string lDate, string hDate)
+      public static string dateDisplayFormatter(this string lDate, string hDate = "")
       {
          string lRet = string.Empty;
          string hRet = string.Empty;
@@ -302,7 +302,7 @@ namespace GP2GP.Utility
          return lRet + ((string.IsNullOrEmpty(lRet) || string.IsNullOrEmpty(hRet)) ? string.Empty : " to ") + hRet;
       }
 
-      public static string dateStartEndDisplayFormatter(string lDate, string hDate)
+      public static string dateStartEndDisplayFormatter(this string lDate, string hDate)
       {
          string lRet = string.Empty;
          string hRet = string.Empty;
@@ -339,7 +339,7 @@ namespace GP2GP.Utility
       /// <summary>
       /// Convert a yyyyMMddHHmmss or yyyyMMdd string to a formatted date string
       /// </summary>
-      public static string dateTimeDisplayFormatter(string datime)
+      public static string dateTimeDisplayFormatter(this string datime)
       {
          string lRet = string.Empty;
          try
@@ -369,7 +369,7 @@ namespace GP2GP.Utility
       /// Returns the display name or if empty the original text
       /// </summary>
       /// <param name="et"></param>
-      public static string getTextFromCode(Code et)
+      public static string getTextFromCode(this Code et)
       {
          string lRet = string.Empty;
          if(et != null)
@@ -386,7 +386,7 @@ namespace GP2GP.Utility
       /// Returns the display name or if empty the original text
       /// </summary>
       /// <param name="vt"></param>
-      public static string getTextFromValue(Value vt)
+      public static string getTextFromValue(this Value vt)
       {
          string lRet = string.Empty;
          if (vt != null)
@@ -401,7 +401,7 @@ namespace GP2GP.Utility
       /// Returns a nice printable date format dd/mm/yyyy else string empty
       /// </summary>
       /// <param name="dt"></param>
-      public static string dateFormatterIgnoreMinValue(DateTime dt)
+      public static string dateFormatterIgnoreMinValue(this DateTime dt)
       {
          string retVal = string.Empty;
          try
