@@ -288,7 +288,7 @@ namespace GP2GP {
       this.setup();
       // DTDs are ignored and no resolver is used, so no external entities or DTDs are fetched
       // while reading the file.
-      using (var reader = XmlReader.Create(fileName, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null })) {
+      using (var reader = XmlReader.Create(fileName, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null, IgnoreWhitespace = true })) {
         var doc = XDocument.Load(reader);
         this.load(doc.Root);
       }
@@ -299,7 +299,7 @@ namespace GP2GP {
     /// from before are kept or added to.
     /// </summary>
     public void LoadFile(string fileName) {
-      using (var reader = XmlReader.Create(fileName, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null })) {
+      using (var reader = XmlReader.Create(fileName, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null, IgnoreWhitespace = true })) {
         var doc = XDocument.Load(reader);
         this.load(doc.Root);
       }

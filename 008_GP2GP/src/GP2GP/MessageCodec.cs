@@ -566,7 +566,7 @@ namespace GP2GP
                 mimePackage = AddAttachment(mimePackage, attach);
             }
 
-            string mimePackageString = mimePackage.ToStringData().Replace(System.Environment.NewLine, HL7_CRLF);
+            string mimePackageString = mimePackage.ToStringData().Replace("\r\n", HL7_CRLF);
 
             StringBuilder sb = new StringBuilder();
             sb.Append(HL7_COMP_SEPARATOR);

@@ -38,18 +38,18 @@ namespace GP2GP
             // The folder is probed in order: as given, then its "Schema" subfolder, then "Schema"
             // under the current directory, then the current directory itself. The first one
             // holding cda.xsd wins.
-            if (!String.IsNullOrEmpty(folder) && !File.Exists(folder + "\\cda.xsd")) {
+            if (!String.IsNullOrEmpty(folder) && !File.Exists(folder + "/cda.xsd")) {
                 folder += "\\Schema";
             }
-            if (String.IsNullOrEmpty(folder) || !File.Exists(folder + "\\cda.xsd")) {
+            if (String.IsNullOrEmpty(folder) || !File.Exists(folder + "/cda.xsd")) {
                 folder = Directory.GetCurrentDirectory() + "\\Schema";
-                if (!File.Exists(folder + "\\cda.xsd")) {
+                if (!File.Exists(folder + "/cda.xsd")) {
                     folder = Directory.GetCurrentDirectory();
                 }
             }
             // When no candidate holds cda.xsd, the caller gets a single error line naming the last
             // folder tried, and no validation runs.
-            if (!File.Exists(folder + "\\cda.xsd"))
+            if (!File.Exists(folder + "/cda.xsd"))
             {
                 validationErrors.Add("ERROR: Cannot Locate CDA Schema Files in " + folder);
             }

@@ -650,7 +650,7 @@ namespace eDischarge {
             mEntity.DataText = dd.Render().ToString();
             // Real line breaks are replaced by the HL7 escape for CR LF so the MIME text cannot
             // split the segment; GetCdaFromMessage reverses this.
-            string cda = m.ToStringData().Replace(Environment.NewLine, DischargeMessageCodec.HL7_CRLF);
+            string cda = m.ToStringData().Replace("\r\n", DischargeMessageCodec.HL7_CRLF);
             return cda;
         }
 

@@ -305,7 +305,7 @@ namespace ePrescribing
 		private static XDocument HIE_Query_Builder(string SCID, string seq)
 		{
 			XDocument iMessage = null;
-			XNamespace xmlns_hie = "http://HIE/exchange/1.0";
+			XNamespace xmlns_hie = "http://hie/exchange/1.0";
 			if (string.IsNullOrEmpty(seq))
 			{
 				iMessage = new XDocument(
@@ -331,7 +331,7 @@ namespace ePrescribing
 		private static XDocument HIE_Notification_Request_Builder(int batchSize)
 		{
 			XDocument iMessage = null;
-			XNamespace xmlns_hie = "http://HIE/exchange/1.0";
+			XNamespace xmlns_hie = "http://hie/exchange/1.0";
 			iMessage = new XDocument(new XDeclaration("1.0", "utf-8", "no"),
 			  new XElement(xmlns_hie + REQUEST_TAG_HIE,
 				new XAttribute("xmlns", xmlns_hie),
@@ -342,7 +342,7 @@ namespace ePrescribing
 		private static XDocument HIE_Notification_Ack_Builder(string batchToken)
 		{
 			XDocument iMessage = null;
-			XNamespace xmlns_hie = "http://HIE/exchange/1.0";
+			XNamespace xmlns_hie = "http://hie/exchange/1.0";
 			iMessage = new XDocument(new XDeclaration("1.0", "utf-8", "no"),
 			  new XElement(xmlns_hie + ACK_TAG_HIE,
 				new XAttribute("xmlns", xmlns_hie),
