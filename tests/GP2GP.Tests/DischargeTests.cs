@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using eDischarge;
+using Xunit;
+
+namespace GP2GP.Tests
+{
+    public class DischargeTests
+    {
+        [Fact]
+        public void SavedSummaryReadsBackAndPassesChecks()
+        {
+            var file = Path.Combine(Samples.NewFolder(), "discharge.xml");
+            Samples.Discharge().Save(file);
+
+            var doc = new DischargeDocument(file);
+            doc.ValidateAll(Samples.SchemaFolder);
+
+            Assert.Empty(doc.errorsArray);
+            Assert.Equal("ZZZ0016", doc.patient.nhi);
+            Assert.Equal(new DateTime(2024, 3, 4), doc.admissionDetails.dischargeDate);
+            Assert.Equal("Abdominal pain", doc.presentingComplaint.items.Single().description);
+            Assert.Equal("Appendicitis", doc.dischargeDiagnoses.items.Single().code.displayName);
+        }
+
+        [Fact]
+        public void SummaryWithoutAuthenticatorOrDatesFailsChecks()
+        {
+            var doc = Samples.Discharge();
+            doc.legalAuthenticator.organisationName = "";
+            doc.admissionDetails.dischargeDate = DateTime.MinValue;
+
+            doc.Validate();
+
+            Assert.Contains("Legal Authenticator: Organisation Name missing.", doc.allErrors);
+            Assert.Contains("Encompassing Encounter: Discharge Date missing.", doc.allErrors);
+        }
+
+        [Fact]
+        public void MessageCarriesTheSummaryAndIsAnswered()
+        {
+            var folder = Samples.NewFolder();
+            var codec = new DischargeMessageCodec { Cda = Samples.Discharge(), SenderEDI = "hospital01", ReceiverEDI = "practice01", PlacerOrderNo = "P1", FillerOrderNo = "F1", MessageID = "M1" };
+            codec.CreateOutgoingTestMessage(folder);
+            var message = Path.Combine(folder, "M1.hl7");
+            Assert.Equal(9, File.ReadAllText(message).Split(new[] { '\r' }, StringSplitOptions.RemoveEmptyEntries).Length);
+
+            var received = new DischargeMessageCodec().ConsumeIncomingMessage(message);
+            Assert.Equal("Doe", received.patient.name.lastName);
+            Assert.Equal("Appendicitis", received.dischargeDiagnoses.items.Single().code.displayName);
+
+            new DischargeMessageCodec { MessageID = "R1" }.CreateResponseMessage(message, folder, false, "Not our patient");
+            var reply = File.ReadAllText(Path.Combine(folder, "R1.hl7")).Split('\r');
+            Assert.StartsWith("MSH|^~\\&||practice01||hospital01|", reply[0]);
+            Assert.Equal("MSA|AR|M1", reply[1]);
+            Assert.Contains("DNOS^Not our patient^HL70336", reply[2]);
+        }
+
+        [Fact]
+        public void MimePackageHoldsNoLineBreaks()
+        {
+            var package = DischargeMessageCodec.GetMimePackage(Samples.Discharge());
+
+            Assert.DoesNotContain("\r", package);
+            Assert.DoesNotContain("\n", package);
+            Assert.Contains("Content-Type: text/xml", package);
+        }
+
+        [Fact]
+        public void OtherMessageTypeIsRefused()
+        {
+            var file = Path.Combine(Samples.NewFolder(), "other.hl7");
+            File.WriteAllText(file, "MSH|^~\\&||a|b|c|20240101||ORU^R01|1|P|2.4\rPID|1\r");
+
+            Assert.Equal("Not a RSD Message Type", Assert.Throws<Exception>(() => new DischargeMessageCodec().ConsumeIncomingMessage(file)).Message);
+        }
+    }
+}
