@@ -22,6 +22,7 @@ namespace Example
             AddLog();
             AddLorviTor();
             AddContextManager();
+            AddGP2GP();
 
             var command = args.Length > 0 ? Commands.FirstOrDefault(c => c.Name == args[0]) : default;
             if (command.Run == null)
