@@ -37,6 +37,8 @@ namespace DALVALIX.Xero.OAuth2.Internal
 
         internal static string AuthorizePath { get; set; } = "VPd4CL4xTyVhq9DGmnEZvLqNkNTJox6Q0D8A27aXoz0=";
 
+        internal static string ConnectionsUri { get; set; } = "https://api.xero.com/connections";
+
         public XeroAuthClient(TokenHelperOptions options)
         {
             _options = options;
@@ -171,7 +173,7 @@ namespace DALVALIX.Xero.OAuth2.Internal
 
         private static async Task<IEnumerable<XeroTenant>> GetTenants(XeroToken token, CancellationToken cancellationToken)
         {
-            using (var request = new HttpRequestMessage(HttpMethod.Get, "https://api.xero.com/connections"))
+            using (var request = new HttpRequestMessage(HttpMethod.Get, ConnectionsUri))
             {
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.AccessToken);
 

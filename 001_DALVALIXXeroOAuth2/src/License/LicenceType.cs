@@ -1,0 +1,9 @@
+namespace DALVALIX.Xero.OAuth2.License
+{
+    internal enum LicenceType
+    {
+        Completely_free,
+        Trial,
+        Paid,
+    }
+}
