@@ -17,6 +17,7 @@ namespace Example
 
         private static int Main(string[] args)
         {
+            AddXero();
             AddEncryption();
             AddLog();
 
