@@ -16,15 +16,14 @@ namespace DALVALIX.Xero.OAuth2.Tests
     {
         private static readonly Uri CookieSite = new Uri("https://localhost/");
         private readonly SignInService _service;
+        // Closes a sign-in form that never gets its redirect, so a broken sign-in fails instead of hanging.
+        private readonly CancellationTokenSource _timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
         private readonly string _tokenFile = Path.Combine(Path.GetTempPath(), "xero-token-" + Guid.NewGuid().ToString("N") + ".json");
 
         public TokenHelperTests(SignInService service)
         {
             _service = service;
         }
-
-        // Closes a sign-in form that never gets its redirect, so a broken sign-in fails instead of hanging.
-        private readonly CancellationTokenSource _timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
 
         public void Dispose()
         {
