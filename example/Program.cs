@@ -18,6 +18,7 @@ namespace Example
         private static int Main(string[] args)
         {
             AddPdf();
+            AddXero();
             AddEncryption();
             AddLog();
             AddLorviTor();
