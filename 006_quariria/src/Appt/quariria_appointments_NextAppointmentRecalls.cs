@@ -1,6 +1,6 @@
 using lanvevel;
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using System;
 
 namespace quariria.Appt

@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Jose;
 using dravodor.ws;
+using lanvevel;
 
 namespace quariria.PRODA {
     /// <summary>

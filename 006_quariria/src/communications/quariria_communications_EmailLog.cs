@@ -1,7 +1,7 @@
 using Hl7.Fhir.Utility;
 using lanvevel;
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using System;
 using System.Net.Mail;
 using System.IO;

@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using quariria.ext;
 using quariria.helpers;
 using quariria.setup;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using lanvevel;
 
 namespace quariria.ext

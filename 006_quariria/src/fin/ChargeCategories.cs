@@ -4,7 +4,7 @@ using quariria.model;
 using quariria.setup;
 using System.Data.SqlClient;
 using System.Linq;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using lanvevel;
 
 namespace quariria.fin

@@ -2,7 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using System.Data.SqlClient;
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using quariria.setup;
 using lanvevel;
 using quariria.misc;

@@ -1,3 +1,4 @@
+using lanvevel;
 using quariria.model;
 using Hl7.Fhir.Model;
 using System;

@@ -1,8 +1,9 @@
+using lanvevel;
 using System;
 using System.Collections.Generic;
 using quariria.model;
 using System.Text.RegularExpressions;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 
 namespace quariria.setup
 {

@@ -3,7 +3,7 @@ namespace quariria.setup
 	using System;
 	using System.Collections.Generic;
 	using quariria.model;
-	using quariria.viewinterfaces.Statics;
+	using static quariria.viewinterfaces.Statics;
 	using static lanvevel.DatabaseExtensions;
 	#if SERVER
 	using hmctrl.Controls.Images;

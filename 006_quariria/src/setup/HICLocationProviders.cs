@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using quariria.model;
 
 namespace quariria.setup

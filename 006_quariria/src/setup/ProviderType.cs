@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;  // SqlParameter
 using lanvevel;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 
 namespace quariria.setup
 {

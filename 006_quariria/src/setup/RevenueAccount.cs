@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using lanvevel;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 
 namespace quariria.setup
 {

@@ -12,7 +12,7 @@ using quariria.helpers;
 using quariria.model;
 using quariria.viewhandlers;
 using quariria.viewinterfaces;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using quariria.views;
 
 namespace quariria.setup

@@ -5,7 +5,7 @@ using hm.Classes;
 using hldll;
 using lanvevel;
 using static lanvevel.DatabaseConnector;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using ws;
 using System.Web.Services.Description;
 using System.Security.Policy;

@@ -1,5 +1,5 @@
 using quariria.helpers;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using lanvevel;
 using lanvevel.rtf_to_text;
 using System;

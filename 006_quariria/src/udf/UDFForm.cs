@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using quariria.model;
 using lanvevel;
+using static quariria.viewinterfaces.Statics;
 using System.Data.SqlClient;
 using System.Xml.Linq;
 

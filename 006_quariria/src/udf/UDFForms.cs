@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using System.Data.SqlClient;
 using lanvevel;
 

@@ -1,6 +1,6 @@
 using quariria.model;
 using quariria.setup;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using lanvevel;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ using quariria.setup;
 using quariria.util;
 using lanvevel;
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 
 namespace quariria.fin.orgs
 {

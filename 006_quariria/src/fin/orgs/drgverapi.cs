@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using lanvevel;
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 
 namespace quariria.fin.orgs {
   /// <summary>

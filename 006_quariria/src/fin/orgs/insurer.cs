@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using quariria.daystay;
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using lanvevel;
 
 namespace quariria.fin.orgs {

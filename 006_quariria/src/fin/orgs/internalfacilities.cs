@@ -1,5 +1,5 @@
 using quariria.model;
-using quariria.viewinterfaces.Statics;
+using static quariria.viewinterfaces.Statics;
 using Ionic.Zip;
 using System;
 using System.Collections.Generic;
