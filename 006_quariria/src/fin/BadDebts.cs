@@ -882,7 +882,7 @@ namespace quariria.fin
               if ("ABMOTWX".Contains(linkType) && LinkedtoQuote(r))
                 include = false;
             }
-            else if (typ == TransactionType.Payment || typ == TransactionType.Refund || typ == TransactionType.Overpayment)
+            else if (typ == TransactionType.Payment || typ == TransactionType.Refund || typ == TransactionType.BatchOverpayment)
             {
               if (LinkedtoQuote(r))
                 include = false;

@@ -1113,11 +1113,11 @@ public class ChargeItems : DataList
                 {
                     flag = true;
                 }
-                else if (_selectedFinancialOrganisation is FeeScaler && item.GetFeeScalerFee((FeeScaler)_selectedFinancialOrganisation, activeDate) != 0m)
+                else if (_selectedFinancialOrganisation is FeeScaler && item.GetFeeScalerFee((FeeScaler)_selectedFinancialOrganisation, activeDate, null, null) != 0m)
                 {
                     flag = true;
                 } 
-                else if (_selectedFinancialOrganisation is Subsidiser && item.GetSubsidiserSubsidy((Subsidiser)_selectedFinancialOrganisation, activeDate) != 0m)
+                else if (_selectedFinancialOrganisation is Subsidiser && item.GetSubsidiserSubsidy((Subsidiser)_selectedFinancialOrganisation, activeDate, null, null) != 0m)
                 {
                     flag = true;
                 }

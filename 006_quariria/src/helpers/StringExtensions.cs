@@ -30,7 +30,43 @@ namespace quariria.helpers {
             return int.TryParse(text, out parsed) ? parsed : defaultValue;
         }
 
-        public static string ProperCase(string s)
+        // The parsing family below reads values written with the invariant culture (settings
+        // exports); text that does not parse gives the default, or null for the nullable forms.
+        public static int asInt(this string text) {
+            return asInt(text, 0);
+        }
+
+        public static int? asIntorNull(this string text) {
+            int parsed;
+
+            return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed) ? parsed : (int?)null;
+        }
+
+        public static byte asByte(this string text, byte defaultValue = 0) {
+            byte parsed;
+
+            return byte.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed) ? parsed : defaultValue;
+        }
+
+        public static short asShort(this string text, short defaultValue = 0) {
+            short parsed;
+
+            return short.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed) ? parsed : defaultValue;
+        }
+
+        public static decimal asDecimal(this string text, decimal defaultValue = 0) {
+            decimal parsed;
+
+            return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out parsed) ? parsed : defaultValue;
+        }
+
+        public static DateTime? asDateTime(this string text) {
+            DateTime parsed;
+
+            return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed) ? parsed : (DateTime?)null;
+        }
+
+        public static string ProperCase(this string s)
         {
             var result = String.IsNullOrWhiteSpace(s) ? "" : CultureInfo.InvariantCulture.TextInfo.ToTitleCase(s.ToLower());
             if (result.Contains("Mac") && result.IndexOf("Mac") + 3 < result.Length)

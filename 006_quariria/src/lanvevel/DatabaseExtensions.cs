@@ -41,6 +41,11 @@ namespace lanvevel
             return Run(sql, transaction, paramDecl, null, values);
         }
 
+        public static int with(this string sql, SqlTransaction transaction, string paramDecl, Action<IDataReader> row, params object[] values)
+        {
+            return Run(sql, transaction, paramDecl, row, values);
+        }
+
         /// <summary>
         /// The first column of the first row, or the default of T when there is none.
         /// </summary>

@@ -208,6 +208,19 @@ namespace quariria.model
             return item == null ? null : (T)_list.Find(i => i == item || (item.Id.HasValue && i.Id == item.Id && i is T));
         }
 
+        /// <summary>
+        /// Adds items that stay owned by the list they came from, as a filtered copy holds them.
+        /// </summary>
+        public void AddItems(IEnumerable<DataItem> items)
+        {
+            foreach (DataItem item in items)
+            {
+                _list.Add(item);
+                if (item.Id.HasValue) _idHash[item.Id] = item;
+            }
+            DoDataChanged();
+        }
+
         public bool Contains(int? id)
         {
             return _list.Exists(i => i.Id == id);
@@ -244,13 +257,13 @@ namespace quariria.model
         }
 
         /// <summary>
-        /// A new list of the same items that pass; this base keeps all of them.
+        /// A new list of the same items that pass; this base matches the display text.
         /// </summary>
         public virtual DataList Filter(string type, string match)
         {
+            Regex regex = MatchesRegex(match);
             DataList result = new DataList(null);
-            result._list.AddRange(_list);
-            result.RefreshHash();
+            result.AddItems(_list.Where(i => regex.IsMatch(i.ToString())));
             return result;
         }
 

@@ -1077,7 +1077,7 @@ namespace quariria.setup
         /// </summary>
         public Provider Copy(bool fromCopyProvider)
         {
-            var p = Providers.All.Add(0);
+            var p = Providers.All.Add(0, "");
 
             // ProviderDetail
             p.Internal = _internal;

@@ -86,7 +86,7 @@ namespace quariria.setup
 
 		public override int? ShowAddOnFly( string text )
 		{
-			if( AddOnFly.Show( text ) )
+			if( AddOnFly.Show( text, "" ) )
 			{
 				Refresh();
 

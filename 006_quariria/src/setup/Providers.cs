@@ -339,7 +339,7 @@ namespace quariria.setup
         /// </summary>
         public override int? ShowAddOnFly(string text)
         {
-            if (AddOnFly.Show(text))
+            if (AddOnFly.Show(text, ""))
             {
                 Refresh();
                 Provider found = FindByName<Provider>(AddOnFly.Key());

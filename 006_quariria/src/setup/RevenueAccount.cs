@@ -80,7 +80,7 @@ namespace quariria.setup
 
 		public override int? ShowAddOnFly( string text )
 		{
-			if( AddOnFly.Show( text ) )
+			if( AddOnFly.Show( text, "" ) )
 			{
 				Refresh();
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 
@@ -255,7 +254,7 @@ namespace quariria.setup
                     // A blank country falls back to the configured current country.
                     if (countryAbbrev == "")  countryAbbrev = Property.Get("{CURRENTCOUNTRY}");
                     // The town is found or created first so the street can be attached to its id.
-                    townId = AddressChecking.CheckTown(townName.Trim(), townPostCode.Trim(), townState.Trim(), townArea.Trim(), countryAbbrev);
+                    townId = AddressChecking.CheckTown(townName.Trim(), townArea.Trim(), townState.Trim(), townPostCode.Trim(), countryAbbrev);
                     AddressChecking.CheckStreetInTown(streetName.Trim(), townId);
                     // Counts lines processed, not lines that actually changed the database.
                     updated++;

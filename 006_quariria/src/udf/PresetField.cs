@@ -10,7 +10,7 @@ using quariria.viewinterfaces;
 
 namespace quariria.udf
 {
-	public class PresetFields : DataList
+	public partial class PresetFields : DataList
 	{
 		public PresetField FindByNameAndCategory(string name, string category)
 		{

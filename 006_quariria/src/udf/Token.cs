@@ -99,8 +99,8 @@ namespace quariria.udf
 
         public bool IsValue()
         {
-            // Parameter is not counted as a value here.
-            return _tokenType == TokenType.None || _tokenType == TokenType.Value;
+            // A parameter is a value too: it goes to the output in place and is read when evaluated.
+            return _tokenType == TokenType.Parameter || _tokenType == TokenType.Value;
         }
 
         public bool IsOperator()

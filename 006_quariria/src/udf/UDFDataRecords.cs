@@ -28,8 +28,8 @@ namespace quariria.udf
         public static CopyForward toCopyForward(this string copyForward)
         {
             // Inverse of toString. Any string other than "N" or "Y", including null, maps to
-            // PreviousExplicit.
-            return copyForward == "N" ? CopyForward.None : copyForward == "Y" ? CopyForward.PreviousVisit : CopyForward.PreviousExplicit;
+            // PreviousEntry.
+            return copyForward == "N" ? CopyForward.None : copyForward == "Y" ? CopyForward.PreviousVisit : CopyForward.PreviousEntry;
         }
     }
 

@@ -18,7 +18,8 @@ namespace quariria.fin.ageddebtors
 		Provider,
 		ProviderName,
 		Debtor,
-		Audit
+		Audit,
+		None
 	}
 
 	public enum AgedDebtorsSplitBy

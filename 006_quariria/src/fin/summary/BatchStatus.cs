@@ -10,6 +10,7 @@ namespace quariria.fin.summary
 		InCompleteResubmitted,
 		UnprocessedDeclines,
 		Payments,
-		Non_Transmitted
+		Non_Transmitted,
+		All
 	}
 }
