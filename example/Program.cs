@@ -19,6 +19,7 @@ namespace Example
         {
             AddEncryption();
             AddLog();
+            AddQuariria();
 
             var command = args.Length > 0 ? Commands.FirstOrDefault(c => c.Name == args[0]) : default;
             if (command.Run == null)
