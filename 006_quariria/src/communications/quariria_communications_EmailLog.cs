@@ -350,6 +350,15 @@ namespace quariria.communications
 			  {
 					Assembly assembly = typeof(System.Net.Mail.SmtpClient).Assembly;
 					Type _mailWriterType = assembly.GetType("System.Net.Mail.MailWriter");
+					// Runtimes without that internal writer (Mono) write the message with MimeKit.
+					if (_mailWriterType == null)
+					{
+							 using (MemoryStream stream = new MemoryStream())
+							 {
+									MimeKit.MimeMessage.CreateFromMailMessage(message).WriteTo(stream);
+									return stream.ToArray();
+							 }
+					}
 
 					using (MemoryStream _fileStream = new MemoryStream())
 					{
