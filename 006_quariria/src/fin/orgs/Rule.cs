@@ -31,8 +31,12 @@ namespace quariria.fin.orgs
             Fee = amount;
         }
 
+        /// <summary>
+        /// The scaled fee rounded; a fee the rule leaves unchanged (None, NoChange) is not rounded.
+        /// </summary>
         public decimal ApplyRule(decimal fee)
         {
+            if (Scaler == Scaler.None || Scaler == Scaler.NoChange) return fee;
             return RoundAmount(ApplyRuleWithNoRounding(fee));
         }
 
