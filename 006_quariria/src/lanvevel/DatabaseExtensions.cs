@@ -241,6 +241,7 @@ namespace lanvevel
             if (value is T) return (T)value;
             Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             if (type.IsEnum) return (T)Enum.ToObject(type, value);
+            if (type == typeof(string)) return (T)(object)value.ToString();
             return (T)Convert.ChangeType(value, type);
         }
 
