@@ -24,6 +24,7 @@ namespace Example
             AddLorviTor();
             AddContextManager();
             AddGP2GP();
+            AddQuariria();
 
             var command = args.Length > 0 ? Commands.FirstOrDefault(c => c.Name == args[0]) : default;
             if (command.Run == null)
