@@ -38,6 +38,7 @@ namespace hmbusiness.db_wrapper { }
 namespace hmmedicare { }
 namespace hm.Classes { }
 namespace hldll { }
+namespace ws { }
 namespace Xceed.Zip { }
 namespace ELLERA.Common.Logging { }
 namespace ELLERA.Common.Requests { }

@@ -252,6 +252,15 @@ namespace quariria.documents
                 rtfData = dr.to<string>("RTFDATA");
             }, letterId);
 
+            return WrapRtf(rtfData);
+        }
+
+        /// <summary>
+        /// A letter's stored RTF text as a whole RTF document: bare text gets the RTF head and
+        /// foot, and a document without its closing brace gets one.
+        /// </summary>
+        internal static string WrapRtf(string rtfData)
+        {
             if (!string.IsNullOrEmpty(rtfData))
             {
                 if (!rtfData.StartsWith(@"{\rtf1"))

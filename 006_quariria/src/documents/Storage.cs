@@ -296,21 +296,7 @@ namespace quariria.documents
                 CreateDatabase(stored);
 
             if (content != null)
-            {
-                using (var ms = new MemoryStream())
-                {
-                    using (var zip = new GZipStream(ms, CompressionLevel.Optimal))
-                    {
-                        zip.Write(content, 0, content.Length);
-                        // The GZip stream must be closed before ToArray so that the gzip footer is
-                        // flushed into ms. Closing also disposes ms, but ToArray still works on a
-                        // disposed MemoryStream.
-                        zip.Close();
-
-                        content = ms.ToArray();
-                    }
-                }
-            }
+                content = Compress(content);
 
             var userId = quariria.viewinterfaces.Statics.UDFProperty.UserId();
             int documentId = 0;
@@ -435,20 +421,7 @@ namespace quariria.documents
             }
 
             if (compression && content != null)
-            {
-                using (var ms = new MemoryStream(content))
-                {
-                    using (var zip = new GZipStream(ms, CompressionMode.Decompress))
-                    {
-                        using (var outStream = new MemoryStream())
-                        {
-                            zip.CopyTo(outStream);
-
-                            content = outStream.ToArray();
-                        }
-                    }
-                }
-            }
+                content = Decompress(content);
 
             return content;
         }
@@ -460,16 +433,7 @@ namespace quariria.documents
         /// </summary>
         public static void UpdateDocument(int documentId, byte[] content, string docType)
         {
-            using (var ms = new MemoryStream())
-            {
-                using (var zip = new GZipStream(ms, CompressionLevel.Optimal))
-                {
-                    zip.Write(content, 0, content.Length);
-                    zip.Close();
-
-                    content = ms.ToArray();
-                }
-            }
+            content = Compress(content);
 
             int userId = quariria.viewinterfaces.Statics.UDFProperty.UserId();
             var stored = 0;
@@ -555,6 +519,42 @@ namespace quariria.documents
                         cmd.Parameters.Add("@userid", System.Data.SqlDbType.Int).Value = userId;
 
                         cmd.ExecuteNonQuery();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The content gzip-compressed, as the stores hold it.
+        /// </summary>
+        internal static byte[] Compress(byte[] content)
+        {
+            using (var ms = new MemoryStream())
+            {
+                using (var zip = new GZipStream(ms, CompressionLevel.Optimal))
+                {
+                    zip.Write(content, 0, content.Length);
+                    // The GZip stream must be closed before ToArray so that the gzip footer is
+                    // flushed into ms. Closing also disposes ms, but ToArray still works on a
+                    // disposed MemoryStream.
+                    zip.Close();
+
+                    return ms.ToArray();
+                }
+            }
+        }
+
+        internal static byte[] Decompress(byte[] content)
+        {
+            using (var ms = new MemoryStream(content))
+            {
+                using (var zip = new GZipStream(ms, CompressionMode.Decompress))
+                {
+                    using (var outStream = new MemoryStream())
+                    {
+                        zip.CopyTo(outStream);
+
+                        return outStream.ToArray();
                     }
                 }
             }

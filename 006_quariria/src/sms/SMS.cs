@@ -365,7 +365,7 @@ namespace quariria.sms
                             command.Parameters.AddWithValue("bookingid", this._bookingId);
                             // Any delivery status other than Failed is recorded on the booking as
                             // Sent.
-                            command.Parameters.AddWithValue("status", (status == SMSMessageStatus.Failed) ? SMSNotifyStatus.Failed : SMSNotifyStatus.Sent);
+                            command.Parameters.AddWithValue("status", (status == SMSMessageStatus.Failed) ? SMSNotifyStatus.Error : SMSNotifyStatus.Sent);
                             command.Parameters.AddWithValue("oldStatus", SMSNotifyStatus.Accepted);
 
                             command.ExecuteScalar();
@@ -451,46 +451,7 @@ namespace quariria.sms
                 //mark appt notification displayed
                 if (this._outgoingMessage.BookingId.HasValue)
                 {
-                    SMSNotifyStatus newStatus = SMSNotifyStatus.None;
-                    string message = this._message.ToLower().Trim();
-                    // Lower-cased, trimmed reply with a space appended so the trailing \s in the
-                    // pattern can match a bare word such as "no" at the end of the text. Quotes
-                    // around the word are allowed, and "n" alone counts as a decline, but "not" or
-                    // "nothing" do not match because the word must be followed by whitespace.
-                    if (System.Text.RegularExpressions.Regex.IsMatch(message + " ", @"^\'*\""*(no|nah|nope|n|cancel|declined|sorry)\'*\""*\r*\n*\s"))
-                    {
-                        //decide if we cancel or just mark declined
-                        bool cancel = false;
-
-                        using (SqlConnection connection = new SqlConnection(lanvevel.DatabaseConnector.ConnectionString()))
-                        {
-                            connection.Open();
-                            using (SqlCommand command = new SqlCommand(@"
-                                select [autocancelsms] from dbo.u_absetup where [status] = 0
-                            ", connection))
-                            {
-                                command.CommandTimeout = 300;
-
-                                using (SqlDataReader reader = command.ExecuteReader())
-                                {
-                                    if (reader.Read())
-                                    {
-                                        cancel = (reader["autocancelsms"] == DBNull.Value ? 0 : Convert.ToInt32(reader["autocancelsms"])) == 1;
-                                    }
-                                }
-                            }
-                        }
-
-                        newStatus = cancel ? SMSNotifyStatus.AutoCanceled : SMSNotifyStatus.Declined;
-                    }
-                    else if (System.Text.RegularExpressions.Regex.IsMatch(message + " ", @"^\W*(yep|yes|yeah|yeh|ok|y\W|thanks|yup|yo\W|confirmed)"))
-                    {
-                        newStatus = SMSNotifyStatus.Accepted;
-                    }
-                    else if (this._outgoingMessage.SMSNotifyStatus != SMSNotifyStatus.Declined && this._outgoingMessage.SMSNotifyStatus != SMSNotifyStatus.Accepted)
-                    {
-                        newStatus = SMSNotifyStatus.UnknownReply;
-                    }
+                    SMSNotifyStatus newStatus = ClassifyReply(this._message, this._outgoingMessage.SMSNotifyStatus, AutoCancelSms);
 
                     // None means no status change is wanted; unlike the delivery update, this
                     // write has no guard on the current status, so any recognised reply overwrites
@@ -515,6 +476,63 @@ namespace quariria.sms
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// What a reply does to its booking's SMS status: declined (with the pending appointments
+        /// cancelled when autoCancel, asked only then, says so), accepted, or an unknown reply;
+        /// None (no change) for an unclear reply to a booking already accepted or declined.
+        /// </summary>
+        public static SMSNotifyStatus ClassifyReply(string reply, SMSNotifyStatus outgoingStatus, Func<bool> autoCancel)
+        {
+            SMSNotifyStatus newStatus = SMSNotifyStatus.None;
+            string message = reply.ToLower().Trim();
+            // Lower-cased, trimmed reply with a space appended so the trailing \s in the
+            // pattern can match a bare word such as "no" at the end of the text. Quotes
+            // around the word are allowed, and "n" alone counts as a decline, but "not" or
+            // "nothing" do not match because the word must be followed by whitespace.
+            if (System.Text.RegularExpressions.Regex.IsMatch(message + " ", @"^\'*\""*(no|nah|nope|n|cancel|declined|sorry)\'*\""*\r*\n*\s"))
+            {
+                //decide if we cancel or just mark declined
+                newStatus = autoCancel() ? SMSNotifyStatus.DeclinedAndPendingCancelled : SMSNotifyStatus.Declined;
+            }
+            else if (System.Text.RegularExpressions.Regex.IsMatch(message + " ", @"^\W*(yep|yes|yeah|yeh|ok|y\W|thanks|yup|yo\W|confirmed)"))
+            {
+                newStatus = SMSNotifyStatus.Accepted;
+            }
+            else if (outgoingStatus != SMSNotifyStatus.Declined && outgoingStatus != SMSNotifyStatus.Accepted)
+            {
+                newStatus = SMSNotifyStatus.UnknownReply;
+            }
+            return newStatus;
+        }
+
+        /// <summary>
+        /// Whether the appointment book's setup cancels a booking declined by SMS.
+        /// </summary>
+        private static bool AutoCancelSms()
+        {
+            bool cancel = false;
+
+            using (SqlConnection connection = new SqlConnection(lanvevel.DatabaseConnector.ConnectionString()))
+            {
+                connection.Open();
+                using (SqlCommand command = new SqlCommand(@"
+                    select [autocancelsms] from dbo.u_absetup where [status] = 0
+                ", connection))
+                {
+                    command.CommandTimeout = 300;
+
+                    using (SqlDataReader reader = command.ExecuteReader())
+                    {
+                        if (reader.Read())
+                        {
+                            cancel = (reader["autocancelsms"] == DBNull.Value ? 0 : Convert.ToInt32(reader["autocancelsms"])) == 1;
+                        }
+                    }
+                }
+            }
+            return cancel;
         }
     }
 
