@@ -143,10 +143,10 @@ namespace quariria.documents
             
             return new
             {
-                imageName = filename,
-                imageExtension = Path.GetExtension(filename),
+                FileName = filename,
+                Extension = Path.GetExtension(filename),
                 DocumentId = documentId,
-                Content = Images.GetImageAsBase64String(imageId)
+                ImageContent = Images.GetImageAsBase64String(imageId)
             };
         }
 

@@ -1,3 +1,4 @@
+using System;
 using quariria.helpers;
 using lanvevel;
 
@@ -39,7 +40,15 @@ namespace quariria.ext
             // 1. ask database for the HISOMODE for the key
             string hisoMode = GetHisoMode(module, moduleKey);
 
-            string urlStub = GetUrlStub(formsHost);
+            return MakeUrl(module, hisoMode, GetUrlStub(formsHost), () => GetResumePath(module, moduleKey));
+        }
+
+        /// <summary>
+        /// The URL for the mode and forms host stub that the database gave; the resume path is
+        /// asked for only when the form resumes.
+        /// </summary>
+        internal string MakeUrl(HISOConstants.HisoModules module, string hisoMode, string urlStub, Func<string> resumePath)
+        {
             if (urlStub == "")
             {
                 // Used when the database has no stub for formsHost.
@@ -52,7 +61,7 @@ namespace quariria.ext
             {
                 case "N": path = "&hiso_method=new"; break;
                 case "R": //alternatively return to other forms
-                case "P": path = "&hiso_resumePath=" + GetResumePath(module, moduleKey); break;
+                case "P": path = "&hiso_resumePath=" + resumePath(); break;
             }
 
             string mode = "&hiso_mode=" + hisoMode;

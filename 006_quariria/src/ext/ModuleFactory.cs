@@ -116,7 +116,7 @@ namespace quariria.ext
         }
         internal static ModuleBaseExport GetVisitObject(bool excludeConfidential)
         {
-            return new Visits(excludeConfidential: excludeConfidential);
+            return new Visits(includeConfidential: !excludeConfidential);
         }
     }
 }

@@ -186,7 +186,7 @@ namespace quariria.ext
             var withImageId = ret.Descendants("Investigation").Where(i => !string.IsNullOrEmpty(i.Element("IMAGEID").ValueOrEmptyString()));
             foreach (var results in withImageId)
             {
-                var image = Images.GetImage(System.Convert.ToInt32(results.Element("IMAGEID").ValueOrEmptyString()));
+                dynamic image = Images.GetImage(System.Convert.ToInt32(results.Element("IMAGEID").ValueOrEmptyString()));
                 if ((image?.ImageContent ?? "").Length > 0)
                 {
                     var reportbody = results.Element("REPORTBODY");

@@ -1467,7 +1467,7 @@ namespace quariria.ext
 
                 // REQUESTTYPE 1 is pathology. Any other value, including a missing one, is treated
                 // as radiology.
-                int laboType = (requestType == 1) ? (int)PatientExportHelper.LabType.PathologyLab : (int)PatientExportHelper.LabType.Radiology;
+                int laboType = (requestType == 1) ? (int)PatientExportHelper.LabType.Pathology : (int)PatientExportHelper.LabType.Radiology;
 
                 // The exported facility id is kept only when it comes from the same practice, is
                 // at least 1, and exists as a lab of the matching type. In every other case the
@@ -1657,7 +1657,7 @@ namespace quariria.ext
                 // Templates are n/a, no vip3 converted data will have Templates
                 if (ins.Element("VIPTEXTMGMT") == null)
                 {
-                    exam = ins.Element("VISITNOTES").ValueOrEmptyString().ConvertRtfToText();
+                    exam = Converter.RTFToText(ins.Element("VISITNOTES").ValueOrEmptyString());
                 }
 
                 // The recorded date is kept only for the same practice. MinValue makes

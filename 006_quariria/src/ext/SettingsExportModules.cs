@@ -46,5 +46,8 @@ namespace quariria.ext
 		Abshifts = 0X0021,
 		Shifts = 0x0022,
 		VisualAcuities = 0x0023,
+		Self = 0x0024,
+		ALL = 0x0025,
+		HealthPlus = 0x0026,
 	}
 }

@@ -9,7 +9,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Xml;
 using System.Xml.Linq;
-using static AddictProgress.SettingsExporter;
+using static quariria.helpers.StringExtensions;
 namespace quariria.ext
 {
     /// <summary>
@@ -153,7 +153,7 @@ namespace quariria.ext
                         return ImportProviders(xDoc);
                     case SettingsExportModules.ProviderSettings:
                         return ImportProviderSettings(xDoc);
-                    case SettingsExportModules.Organisation:
+                    case SettingsExportModules.Organisations:
                         return ImportOrganisations(xDoc);
                     case SettingsExportModules.AssociatedOrganisations:
                         return ImportAssociatedOrganisations(xDoc);
@@ -163,37 +163,37 @@ namespace quariria.ext
                         return ImportProviderHealthFunds(xDoc);
                     case SettingsExportModules.HealthFundContracts:
                         return ImportHealthFundContract(xDoc);
-                    case SettingsExportModules.Securitygroups:
+                    case SettingsExportModules.SecurityGroups:
                         return ImportSecurityGroups(xDoc);
-                    case SettingsExportModules.Userpreferences:
+                    case SettingsExportModules.UserPreferences:
                         return ImportUserPreferences(xDoc);
-                    case SettingsExportModules.Practicepreferences:
+                    case SettingsExportModules.PracticePreferences:
                         return ImportPracticePreferences(xDoc);
-                    case SettingsExportModules.Financialpreferences:
+                    case SettingsExportModules.FinancialPreferences:
                         return ImportFinancialPreferences(xDoc);
-                    case SettingsExportModules.Daystaypreferences:
+                    case SettingsExportModules.DaystayPreferences:
                         return ImportDaystayPreferences(xDoc);
-                    case SettingsExportModules.Workstationpreferences:
+                    case SettingsExportModules.WorkstationPreferences:
                         return ImportWorkstationPreferences(xDoc);
-                    case SettingsExportModules.Paytypes:
+                    case SettingsExportModules.PayTypes:
                         return ImportPaytypes(xDoc);
                     case SettingsExportModules.ProviderAllowUsers:
                         return ImportProviderAllowUsers(xDoc);
-                    case SettingsExportModules.Commtypes:
+                    case SettingsExportModules.CommTypes:
                         return ImportCommTypes(xDoc);
                     case SettingsExportModules.Autotexts:
                         return ImportAutotexts(xDoc);
-                    case SettingsExportModules.Absetupsettings:
+                    case SettingsExportModules.AbsetupSettings:
                         return ImportAbsetupSettings(xDoc);
                     case SettingsExportModules.Abtypes:
                         return ImportAbtypes(xDoc);
-                    case SettingsExportModules.Abtyperules:
+                    case SettingsExportModules.AbtypeRules:
                         return ImportAbtypeRules(xDoc);
                     case SettingsExportModules.Abpageowners:
                         return ImportAbpageowners(xDoc);
-                    case SettingsExportModules.ABPageownersAutotext:
+                    case SettingsExportModules.AbpageownersAutotext:
                         return ImportABPageownerAutotext(xDoc);
-                    case SettingsExportModules.AbpageownersGroups:
+                    case SettingsExportModules.AbpageownerGroups:
                         return ImportAbpageownerGroups(xDoc);
                     case SettingsExportModules.Abshifts:
                         return ImportAbshifts(xDoc);
