@@ -128,7 +128,7 @@ namespace quariria.PRODA
         }
 
         private async Task<TokenResponse> GenerateTokenRequest(AccessToken accessToken,
-            Model.Device device, ServiceProvider serviceProvider, string url)
+            Device device, ServiceProvider serviceProvider, string url)
         {
             //generate jwt signature using device private key
             string assertion = CryptoService.GenerateSignedJWT(device.DeviceName, device.OrganisationId, serviceProvider);
@@ -305,10 +305,10 @@ namespace quariria.PRODA
                 return devices;
             }
 
-            public static async Task<Model.Device> DeviceActivation(Model.Device device
+            public static async Task<Device> DeviceActivation(Device device
                 , string url
                 , string user = "VIPService"
-                , Model.AccessToken accessToken = null)
+                , AccessToken accessToken = null)
             {
                 //adjust urls based on device details to prepare for request
                 url = GetURLWithValues(url, device.DeviceName, device.OrganisationId);
@@ -417,12 +417,12 @@ namespace quariria.PRODA
                 return errorString.ToString();
             }
 
-            public static void ErrorLogging(object error, string user, Model.Device device)
+            public static void ErrorLogging(object error, string user, Device device)
             {
                 //create a log based on error type
                 if (error is Exception)
                 {
-                    var errorItem = new PRODAErrorLogItem(typeof(PRODAErrorLogItem), DateTime.Now, device.DeviceID, user, "Exception", error.ToString(), String.Empty, String.Empty);
+                    var errorItem = new PRODAErrorLogItem(DateTime.Now, device.DeviceID, user, "Exception", error.ToString(), String.Empty, String.Empty);
 
                     PRODAErrorLogItem.SaveErrorItem(errorItem);
 
@@ -435,14 +435,14 @@ namespace quariria.PRODA
                     // items writes nothing.
                     foreach (KeyErrorItem item in keyError.Errors)
                     {
-                        var errorItem = new PRODAErrorLogItem(typeof(PRODAErrorLogItem), DateTime.Now, device.DeviceID, user, item.Code, item.Message, keyError.Request, keyError.Status);
+                        var errorItem = new PRODAErrorLogItem(DateTime.Now, device.DeviceID, user, item.Code, item.Message, keyError.Request, keyError.Status);
                         PRODAErrorLogItem.SaveErrorItem(errorItem);
                     }
                 }
 
                 if (error is TokenError tokenError)
                 {
-                    var errorItem = new PRODAErrorLogItem(typeof(PRODAErrorLogItem), DateTime.Now, device.DeviceID, user, tokenError.Error, tokenError.ErrorDescription, tokenError.Request, String.Empty);
+                    var errorItem = new PRODAErrorLogItem(DateTime.Now, device.DeviceID, user, tokenError.Error, tokenError.ErrorDescription, tokenError.Request, String.Empty);
 
                     PRODAErrorLogItem.SaveErrorItem(errorItem);
                 }

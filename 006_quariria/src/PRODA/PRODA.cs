@@ -211,7 +211,7 @@ namespace quariria.PRODA {
         /// </summary>
         public static async Task CheckProdaRSAKeys()
         {
-            var devices             = dravodor.ws.HttpService.PRODAHelper.GetActiveDevices();
+            var devices             = HttpService.PRODAHelper.GetActiveDevices();
             var serviceProvider     = ServiceProvider.GetByCode("PRODA");
 
             var listOfTasks = new List<Task>();
@@ -232,7 +232,7 @@ namespace quariria.PRODA {
 
             await Task.WhenAll(listOfTasks).ConfigureAwait(false);
 
-            dravodor.ws.HttpService.PRODAHelper.ResetConnection();
+            HttpService.PRODAHelper.ResetConnection();
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace quariria.PRODA {
 
             await Task.WhenAll(listOfTasks).ConfigureAwait(false);
 
-            dravodor.ws.HttpService.PRODAHelper.ResetConnection();
+            HttpService.PRODAHelper.ResetConnection();
         }
 
         /// <summary>

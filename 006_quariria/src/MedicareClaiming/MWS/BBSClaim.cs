@@ -18,7 +18,7 @@ namespace quariria.MedicareClaiming.MWS
         BulkBillStoreForwardRequest _request;
         BBSResponse _response;
 
-        public BBSClaim(int? masterid, IDialog dialog) : base(masterid, dialog)
+        public BBSClaim(int? masterid = null, IDialog dialog = null) : base(masterid, dialog)
         {
         }
 

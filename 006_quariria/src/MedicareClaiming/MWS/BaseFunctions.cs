@@ -72,7 +72,7 @@ namespace quariria.MedicareClaiming.MWS
         /// A blank given name becomes "Onlyname", and only the first letter of the trimmed middle
         /// name is sent. FamilyName is trimmed with no null check, so a null family name throws.
         /// </summary>
-        public virtual Identity GetIdentity(string givenName, string familyName, string sex, DateTime? birthdate, string middleName = null)
+        public virtual Identity GetIdentity(string givenName, string familyName, string sex = null, DateTime? birthdate = null, string middleName = null)
         {
 
             return new Identity()

@@ -13,7 +13,7 @@ namespace quariria.MedicareClaiming.MWS
     /// </summary>
     class BulkBillReport : ClaimingFunctions
     {
-        public BulkBillReport(int? masterid, IDialog dialog) : base(masterid, dialog)
+        public BulkBillReport(int? masterid = null, IDialog dialog = null) : base(masterid, dialog)
         {
         }
 

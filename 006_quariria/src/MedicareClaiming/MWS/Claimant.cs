@@ -7,7 +7,7 @@ namespace quariria.MedicareClaiming.MWS
     /// Claimant identity, Medicare, bank, address and contact details; ClaimantId is local only and
     /// is never serialised.
     /// </summary>
-    public class Claimant
+    public partial class Claimant
     {
         [JsonProperty("identity")]
         public Identity ClaimantIdentity { get; set; }

@@ -2,7 +2,7 @@ using quariria.helpers;
 using quariria.MedicareAustralia.Models;
 using quariria.MedicareClaiming.Base;
 using quariria.model;
-using quariria.PRODA.HttpService;
+using static quariria.PRODA.HttpService;
 using quariria.viewinterfaces;
 using lanvevel;
 using Newtonsoft.Json;
@@ -44,7 +44,7 @@ namespace quariria.MedicareClaiming.MWS
             this.MasterId = masterid;
             // Starts as a failure with empty text, so a non-success reply only has to set the
             // error text on this shared object.
-            this.Result = new ResponseResult(success: false, "");
+            this.Result = new ResponseResult(false, "");
             this.BaseFuncs = new BaseFunctions.Default();
         }
         protected ClaimingFunctions(int? masterid, IDialog dialog, string locationId, int deviceId) : this(masterid, dialog)

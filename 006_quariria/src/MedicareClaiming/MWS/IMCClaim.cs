@@ -26,7 +26,7 @@ namespace quariria.MedicareClaiming.MWS
         string _errDet = "";
         string _correlationId = "";
 
-        public IMCClaim(int? masterid, IDialog dialog) : base(masterid, dialog)
+        public IMCClaim(int? masterid = null, IDialog dialog = null) : base(masterid, dialog)
         {
         }
 

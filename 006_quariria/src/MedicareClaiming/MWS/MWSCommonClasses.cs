@@ -96,12 +96,6 @@ namespace quariria.MedicareClaiming.MWS
 
     public partial class Claimant
     {
-        [JsonProperty("claimantIdentity")]
-        public PatientIdentity ClaimantIdentity { get; set; }
-
-        [JsonProperty("claimantMedicare")]
-        public HealthcareIdentifiers ClaimantMedicare { get; set; }
-
         [JsonProperty("claimantDVA")]
         public HealthcareIdentifiers ClaimantDVA { get; set; }
     }
@@ -154,15 +148,6 @@ namespace quariria.MedicareClaiming.MWS
         /// </summary>
         [JsonIgnore]
         public string ProviderPracticeIdentifier { get; set; }
-    }
-
-    public class Status
-    {
-        [JsonProperty("code")]
-        public string Code { get; set; }
-
-        [JsonProperty("text")]
-        public string Text { get; set; }
     }
 
     public partial class Referral

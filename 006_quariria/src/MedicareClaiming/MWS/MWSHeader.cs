@@ -1,4 +1,4 @@
-using quariria.PRODA.HttpService;
+using static quariria.PRODA.HttpService;
 using quariria.model;
 using System;
 using System.Reflection;

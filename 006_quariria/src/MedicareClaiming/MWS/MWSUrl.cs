@@ -15,12 +15,12 @@ namespace quariria.MedicareClaiming.MWS
         /// </summary>
         private static Dictionary<string, MWSUrl> Services;
 
+        private MWSUrl() { }
+
         /// <summary>
-        /// Every construction rebuilds Services from the static fields as they stand at that
-        /// moment. Static fields initialise in declaration order, so the map's contents depend on
-        /// the order of the fields below.
+        /// Builds Services once, after every static field below is initialised.
         /// </summary>
-        private MWSUrl()
+        static MWSUrl()
         {
             // A collection initializer throws on a duplicate key, so each code here must be
             // unique.

@@ -22,7 +22,7 @@ namespace quariria.MedicareClaiming.MWS
         /// </summary>
         string _correlationId = null;
 
-        public OECClaim(string locationId, int deviceId) : base(locationId: locationId, deviceId: deviceId) { }
+        public OECClaim(string locationId, int deviceId) : base(null, null, locationId, deviceId) { }
 
         public async Task<ResponseResult> SendOECClaim(OnlineEligibilityCheckRequest request, MWSUrl mwsUrl)
         {

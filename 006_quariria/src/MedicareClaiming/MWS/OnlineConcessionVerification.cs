@@ -30,7 +30,7 @@ namespace quariria.MedicareClaiming.MWS
         private ClaimPatient GetOCVPatient(string givenName, string familyName, DateTime? birthdate, string medicareNo, string medicareRefNo)
         {
             var identity = BaseFuncs.GetIdentity(givenName: givenName, familyName: familyName, birthdate: birthdate);
-            var medicare = BaseFuncs.GetMedicare(no: medicareNo, refNo: medicareRefNo);
+            var medicare = BaseFuncs.GetMedicare(medicareNo, medicareRefNo);
 
             return BaseFuncs.GetClaimPatient(identity, medicare, null, null);
         }
@@ -128,9 +128,9 @@ namespace quariria.MedicareClaiming.MWS
                 text.AppendLine("Do you wish to change patient details?");
                 if (Dialog.YesNo(text.ToString().Trim(), "Update patient details"))
                 {
-                    // Contact fields are passed empty so that only the name and Medicare details
-                    // are changed.
-                    UpdatePatientDetailsWithVerificationDetails(faxNumber: "", givenName: newFirstName, medicareNo: newCardNumber, medicareRefNo: newCardRefNumber, email: "", phoneNo: "");
+                    // The family name and veteran fields are passed empty so that only the first
+                    // name and Medicare details are changed.
+                    UpdatePatientDetailsWithVerificationDetails("", newFirstName, newCardNumber, newCardRefNumber, "", "");
                     Result.AnyMessage = "Updated";
                 }
                 else

@@ -87,9 +87,9 @@ namespace quariria.MedicareClaiming.MWS
                 middleName: middleName),
                 medicare: null,
                 healthFund: null,
-                homeAddress: null);
+                knownAs: null);
 
-            SenderContact = GetContact(name: contactName, email: contactEmail, phoneNumber: contactPhone);
+            SenderContact = GetContact(name: contactName, emailAddress: contactEmail, phoneNumber: contactPhone);
         }
     }
 

@@ -19,7 +19,7 @@ namespace quariria.MedicareClaiming.MWS
     {
         private SameDayDeleteRequest _request;
 
-        public PCISameDayDelete(int? masterid, IDialog dialog) : base(masterid, dialog) { }
+        public PCISameDayDelete(int? masterid = null, IDialog dialog = null) : base(masterid, dialog) { }
 
         public async Task<ResponseResult> SendSameDayDeleteRequest(SameDayDeleteRequest request)
         {
