@@ -78,7 +78,7 @@ namespace lanvevel
             {
                 using (SqlCommand command = new SqlCommand(text, transaction?.Connection ?? connection, transaction))
                 {
-                    for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                    for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, ParameterValue(values[i]));
                     return Read(command, row);
                 }
             }
@@ -86,6 +86,17 @@ namespace lanvevel
             {
                 connection?.Dispose();
             }
+        }
+
+        /// <summary>
+        /// A list item (IIdentifiable) goes as its id, a date never set (DateTime.MinValue) and
+        /// null as NULL.
+        /// </summary>
+        private static object ParameterValue(object value)
+        {
+            if (value is IIdentifiable item) value = item.Id;
+            if (value is DateTime date && date == DateTime.MinValue) value = null;
+            return value ?? DBNull.Value;
         }
 
         private static int Read(SqlCommand command, Action<IDataReader> row)
