@@ -925,8 +925,7 @@ namespace quariria.fin.transactionsummary
         public void Group()
         {
             // With All, the key holds every identifying field down to the day, so only rows
-            // identical in all of them share a key; no merge follows for this mode, since that
-            // only runs for the other modes.
+            // identical in all of them share a key. Audit sets no key and keeps every row.
             if (_groupBy == SummaryGroupBy.All)
             {
                 foreach (SummaryItem item in _list)
@@ -1072,7 +1071,7 @@ namespace quariria.fin.transactionsummary
                 }
             }
 
-            if (_groupBy != SummaryGroupBy.All)
+            if (_groupBy != SummaryGroupBy.Audit)
             {
                 // Rows with the same key are folded into the first row of their group, and the
                 // absorbed rows are flagged Expanded so the next statement can drop them. For
