@@ -410,13 +410,30 @@ namespace quariria.Tests
             return item;
         }
 
-        [Fact]
-        public void FinancialSummaryGroupsByPatientWithGSTLinesAndTotals()
+        private static Summary.SummaryList NewSummary()
         {
             var report = NewReport<Summary.SummaryList>(typeof(DataList), (DataItem)null);
             Set(report, "_linkedQuoteSet", new Dictionary<int, bool>());
             report.SetDefaults();
             report.Clear();
+            return report;
+        }
+
+        private static void RunInMemory(Summary.SummaryList report)
+        {
+            // Run's steps after the loads.
+            report.RemoveFilteredOutItems();
+            report.AddGSTLines();
+            report.CalculateTotals();
+            report.Group();
+            report.RemoveZeroLines();
+            report.Sort();
+        }
+
+        [Fact]
+        public void FinancialSummaryGroupsByPatientWithGSTLinesAndTotals()
+        {
+            Summary.SummaryList report = NewSummary();
             report.GroupBy = Summary.SummaryGroupBy.Patient;
             report.ShowGST = Summary.SummaryGST.InclusiveAndGST;
             Billed(report, 1, 10, "Smith, Jan", "23", 110m, 10m, 3);
@@ -439,12 +456,7 @@ namespace quariria.Tests
             paid.GSTProRata = 10m / 110m;
             paid.GST = Math.Round(paid.GSTProRata * 55m, 2);
 
-            report.RemoveFilteredOutItems();
-            report.AddGSTLines();
-            report.CalculateTotals();
-            report.Group();
-            report.RemoveZeroLines();
-            report.Sort();
+            RunInMemory(report);
 
             var details = report.List.Cast<Summary.SummaryItem>().Where(i => i.LineType == Summary.SummaryLineType.Details).ToList();
             Assert.Equal(new[] { "Brown, Alex", "Smith, Jan", "Smith, Jan" }, details.Select(i => i.Patient));
@@ -458,6 +470,26 @@ namespace quariria.Tests
             var totalsGST = report.List.Cast<Summary.SummaryItem>().Single(i => i.LineType == Summary.SummaryLineType.TotalsGST);
             Assert.Equal((15m, 5m), (totalsGST.Fee, totalsGST.Paid));
             Assert.Equal(Summary.SummaryLineType.Totals, ((Summary.SummaryItem)report.List[0]).LineType);
+        }
+
+        [Theory]
+        [InlineData(Summary.BatchStatus.Declines, new[] { 150 })]
+        [InlineData(Summary.BatchStatus.All, new[] { 150, 70 })]
+        public void FinancialSummaryByBatchKeepsTheBatchesOfTheChosenStatus(Summary.BatchStatus status, int[] fees)
+        {
+            Summary.SummaryList report = NewSummary();
+            report.GroupBy = Summary.SummaryGroupBy.Batch;
+            report.BatchItemStatus = status;
+            report.SortBy = Summary.SummarySortBy.Batch;
+            var declined = new BatchDictionaryRecord { Number = "1001", Status = "BD" };
+            var sent = new BatchDictionaryRecord { Number = "1002", Status = "B" };
+            Billed(report, 1, 10, "Smith, Jan", "23", 100m, 0m, 3).BatchDictionaryRecord = declined;
+            Billed(report, 2, 20, "Brown, Alex", "23", 50m, 0m, 3).BatchDictionaryRecord = declined;
+            Billed(report, 3, 30, "Young, Kim", "23", 70m, 0m, 4).BatchDictionaryRecord = sent;
+            Billed(report, 4, 40, "Lee, Sam", "23", 30m, 0m, 4);
+            RunInMemory(report);
+
+            Assert.Equal(fees.Select(f => (decimal)f), report.List.Cast<Summary.SummaryItem>().Where(i => i.LineType == Summary.SummaryLineType.Details).Select(i => i.Fee));
         }
 
         private static Transactions.SummaryList TransactionsWith(Transactions.SummaryGroupBy groupBy)

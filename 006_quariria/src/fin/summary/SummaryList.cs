@@ -1533,9 +1533,8 @@ LEFT OUTER JOIN dbo.[u_ds] on ([u_ds].[dsid] = dbo.[u_transact].[fk_ds_dsid])";
 							if (batchNumbers == null) batchNumbers = GetNonTransmittedBatchNumbers();
 						}
 
-                        // For BatchStatus.All no set is built, and batchNumbers stays null when it
-                        // is reached here.
-                        if (item.BatchDictionaryRecord == null || !batchNumbers.Contains(item.BatchDictionaryRecord.Number)) _list.RemoveAt(i);
+                        // For BatchStatus.All no set is built, and every row of a batch stays.
+                        if (item.BatchDictionaryRecord == null || batchNumbers != null && !batchNumbers.Contains(item.BatchDictionaryRecord.Number)) _list.RemoveAt(i);
 					}
                 }
                 if (++rowCount % 1000 == 0) {
@@ -1982,9 +1981,7 @@ LEFT OUTER JOIN dbo.[u_ds] on ([u_ds].[dsid] = dbo.[u_transact].[fk_ds_dsid])";
                     item.BatchDictionaryRecord = null;
                 }
             } else if (_groupBy == SummaryGroupBy.Batch) {
-                // BatchStatus.Declines matches neither branch, so rows keep any key set by an
-                // earlier run.
-                if (_batchItemStatus == BatchStatus.All || _batchItemStatus == BatchStatus.Owing || _batchItemStatus == BatchStatus.UnprocessedDeclines
+                if (_batchItemStatus == BatchStatus.All || _batchItemStatus == BatchStatus.Declines || _batchItemStatus == BatchStatus.Owing || _batchItemStatus == BatchStatus.UnprocessedDeclines
                      || _batchItemStatus == BatchStatus.Payments || _batchItemStatus == BatchStatus.Non_Transmitted) {
                     foreach (SummaryItem item in _list) {
                         // Batches group by the external reference number when one exists, and by
