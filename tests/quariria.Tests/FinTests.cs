@@ -133,6 +133,13 @@ namespace quariria.Tests
             Assert.Equal(72.5m, consult.GetFeeScalerFee(scaler, Today, null, null, true));
             Assert.Equal(68m, consult.GetFeeScalerFee(scaler, new DateTime(2023, 12, 31), null, null));
 
+            // The charging provider's own row (ItemFeeScalersProviders) comes before the item's.
+            var provider = new Provider { Id = 9 };
+            FeeScaler providers = consult.ItemFeeScalersProviders.Add(provider, scaler.Id, scaler.Name, 0);
+            providers.DefaultRule.SetRule(60m);
+            Assert.Equal(60m, consult.GetFeeScalerFee(scaler, Today, null, null, provider));
+            Assert.Equal(73m, consult.GetFeeScalerFee(scaler, Today, null, null, new Provider { Id = 10 }));
+
             // A row that changes nothing and has no rules leaves the scaler's rules in force.
             own.DefaultRule.Scaler = quariria.fin.Scaler.NoChange;
             Assert.Equal(68m, consult.GetFeeScalerFee(scaler, Today, null, null));
