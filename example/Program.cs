@@ -26,6 +26,7 @@ namespace Example
             AddGP2GP();
             AddQuariria();
             AddQuaririaSms();
+            AddQuaririaFin();
 
             var command = args.Length > 0 ? Commands.FirstOrDefault(c => c.Name == args[0]) : default;
             if (command.Run == null)
