@@ -10,6 +10,8 @@ namespace quariria.fhir
     internal abstract class BpFhirClient
     {
         public readonly string _baseUri;
+        // The message handler of the client made last; subclasses add their credentials to it.
+        protected HttpClientEventHandler _handler;
 
         internal BpFhirClient(string baseUri)
         {
@@ -25,11 +27,12 @@ namespace quariria.fhir
 
         private FhirClient NewClient()
         {
-            return new FhirClient(_baseUri, false)
+            _handler = new HttpClientEventHandler();
+            return new FhirClient(_baseUri, new FhirClientSettings
             {
                 PreferredFormat = ResourceFormat.Json,
                 ParserSettings = NewParsor()
-            };
+            }, _handler);
         }
         private ParserSettings NewParsor()
         {

@@ -20,7 +20,7 @@ namespace quariria.fhir
             FhirClient fhirClient = base.GetFhirClient();
             // Each call adds a new handler to a new client, so headers are added only once per
             // request.
-            fhirClient.OnBeforeRequest += (sender, e) =>
+            _handler.OnBeforeRequest += (sender, e) =>
             {
                 // The stored secret is decrypted on every request, at the moment the header is
                 // added.

@@ -20,11 +20,10 @@ namespace quariria.fhir
         {
             if (_nashCertificate == null) return null;
             FhirClient fhirClient = base.GetFhirClient();
-            fhirClient.OnBeforeRequest += (sender, e) =>
+            // The certificate is the handler's TLS client certificate; it is never sent as a header.
+            _handler.ClientCertificates.Add(_nashCertificate);
+            _handler.OnBeforeRequest += (sender, e) =>
             {
-                // The certificate is attached per request as a TLS client certificate; it is never
-                // sent as a header.
-                e.RawRequest.ClientCertificates.Add(_nashCertificate);
                 e.RawRequest.Headers.Add("x-federation", "true");
             };
             return fhirClient;

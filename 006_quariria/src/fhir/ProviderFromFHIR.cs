@@ -120,7 +120,7 @@ namespace quariria.fhir
             facility.StreetName = street.Name;
             facility.StreetNumber = street.Numbers;
             facility.Phone = fhirProvider.Location.Address.Phone;
-            facility.HpioNumber = hpioString;
+            facility.HPIONumber = hpioString;
 
             return facility;
         }

@@ -32,6 +32,8 @@ namespace quariria.healthidentifiers {
             set { if (value != this._hpioNumber) this._hpioNumber = value; }
         }
 
+        public string Phone { get; set; }
+
         /// <summary>
         /// The address fields start as null, unlike the identifier fields above, which start empty.
         /// </summary>
