@@ -25,6 +25,7 @@ namespace Example
             AddContextManager();
             AddGP2GP();
             AddQuariria();
+            AddQuaririaFhirAcc();
 
             var command = args.Length > 0 ? Commands.FirstOrDefault(c => c.Name == args[0]) : default;
             if (command.Run == null)
