@@ -27,6 +27,7 @@ namespace Example
             AddQuariria();
             AddQuaririaSms();
             AddQuaririaFin();
+            AddQuaririaFhirAcc();
 
             var command = args.Length > 0 ? Commands.FirstOrDefault(c => c.Name == args[0]) : default;
             if (command.Run == null)
