@@ -9,6 +9,7 @@ namespace AccApiStandIn
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Security.Cryptography;
     using System.Security.Cryptography.X509Certificates;
 
@@ -50,12 +51,21 @@ namespace AccApiStandIn
                     new GeneralNames(new[] { new GeneralName(GeneralName.DnsName, "localhost"), new GeneralName(GeneralName.IPAddress, "127.0.0.1") }));
             }), serverKeys.Private);
 
-            var clientKeys = NewKeys();
+            // Mono hands a stored key to its TLS with D as long as the modulus and the other private parts half
+            // as long, padded with zeros, and BoringSSL refuses a number that starts with a needless zero, so the
+            // client certificate would be found in the store without its key. The client's key is therefore one
+            // whose private parts fill their length.
+            AsymmetricCipherKeyPair clientKeys;
+            do
+            {
+                clientKeys = NewKeys();
+                _clientKey = DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)clientKeys.Private);
+            }
+            while (new[] { _clientKey.D, _clientKey.DP, _clientKey.DQ, _clientKey.InverseQ }.Any(part => part[0] == 0));
             // No extensions: Mono's HttpClient sends only a client certificate that matches its search for the
             // client-authentication purpose, which under Mono finds only certificates without extensions.
             _client = Issue(new X509Name("CN=Practice client, O=Stand-in practice"), clientKeys.Public, generator => { });
             Client = WithKey(_client, clientKeys.Private);
-            _clientKey = DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)clientKeys.Private);
         }
 
         public X509Certificate2 Authority { get; }

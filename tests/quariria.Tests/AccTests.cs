@@ -12,6 +12,8 @@ namespace quariria.Tests
     /// <summary>
     /// The run's certificates in the current user's stores and the stand-in claims service, for the
     /// whole class: AccApi keeps one HTTP client (with the client certificate it found first) per process.
+    /// AccApi finds the certificate and its key in the store's files, as another process does: Mono reads
+    /// the store again after a change and keeps no key of it in memory.
     /// </summary>
     public sealed class AccService : IDisposable
     {
