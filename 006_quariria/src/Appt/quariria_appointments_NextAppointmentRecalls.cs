@@ -146,13 +146,13 @@ namespace quariria.Appt
 		public override string[] ToStringArray(int columnMode)
 		{
 			// Column mode 1 shows eleven columns and any other mode shows five; this must match
-			// ColumnNames and ColumnWidths. Duedate is read with .Value, so a null due date
-			// throws. The resolved date is shown in brackets after the due date, e.g. "01/03/2024
+			// ColumnNames and ColumnWidths. A null due date is shown as empty
+			// text. The resolved date is shown in brackets after the due date, e.g. "01/03/2024
 			// (05/03/2024)".
 			if ( columnMode == 1 )
-				return new[] { _patientName, _patientFileNo, _patientPhoneNo, _patientMobileNo, (_duedate.Value.ToString("dd/MM/yyyy") + (_resolvedDate.HasValue ? " (" + _resolvedDate.Value.ToString("dd/MM/yyyy") + ")" : "")), _pageownerName, _bookingTypeName, _notes, (_actualBookedDate == null ? "" : _actualBookedDate.Value.ToString("dd/MM/yyyy hh:mm")), _actualBookedWith, _actualBookedType };
+				return new[] { _patientName, _patientFileNo, _patientPhoneNo, _patientMobileNo, ((_duedate == null ? "" : _duedate.Value.ToString("dd/MM/yyyy")) + (_resolvedDate.HasValue ? " (" + _resolvedDate.Value.ToString("dd/MM/yyyy") + ")" : "")), _pageownerName, _bookingTypeName, _notes, (_actualBookedDate == null ? "" : _actualBookedDate.Value.ToString("dd/MM/yyyy hh:mm")), _actualBookedWith, _actualBookedType };
 			else
-				return new[] { _patientName, _duedate.Value.ToString("dd/MM/yyyy"), _pageownerName, _bookingTypeName, _notes };
+				return new[] { _patientName, (_duedate == null ? "" : _duedate.Value.ToString("dd/MM/yyyy")), _pageownerName, _bookingTypeName, _notes };
 		}	
 		
 		//load item from DB given id

@@ -263,9 +263,9 @@ namespace quariria.communications
 
 		public override string[] ToStringArray(int columnMode)
 		{
-			// EmailSent is read with .Value, so a row with a null created date throws here.
+			// A null created date is shown as empty text.
 			return new[] {
-				_emailSent.Value.ToString(),
+				(_emailSent == null ? "" : _emailSent.Value.ToString()),
 				_emailSendBy,
 				_emailSubject,
 				_addressedTO,
