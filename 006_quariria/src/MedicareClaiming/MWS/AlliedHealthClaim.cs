@@ -55,7 +55,7 @@ namespace quariria.MedicareClaiming.MWS
             if (responseMessage != null)
             {
                 var responseJson = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
-                var errorMessage = JsonConvert.DeserializeObject<ResponseServiceMessage>(responseJson);
+                var errorMessage = JsonConvert.DeserializeObject<ResponseServiceMessage>(responseJson) ?? new ResponseServiceMessage();
 
                 if (!string.IsNullOrWhiteSpace(errorMessage.HighestSeverity))
                 {
