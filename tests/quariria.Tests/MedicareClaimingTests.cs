@@ -176,13 +176,13 @@ namespace quariria.Tests
             Assert.Null(pci.PCIPatientClaimInteractive.MedicalEvents[0].Services[0].SelfDeemedCode);
             Assert.Equal("N", pci.PCIPatientClaimInteractive.ReferralOverrideCode);
 
-            // Bulk-bill specialist: an override drops the self-deemed code; once an event is
-            // self-deemed, the later events lose their override too.
+            // Bulk-bill specialist: an override drops the self-deemed code; a self-deemed event
+            // loses its override, and the events after it keep theirs.
             var bbs = BulkBillRequest("S", (null, "L", "SS"), (null, null, null), (null, null, "SD"), (null, "L", null));
             Sender<BBSClaim>().FixServiceTypeCodeValidation(bbs, MWSUrl.BBS);
             MedicalEvent[] events = bbs.BulkBillStoreForwardClaim.MedicalEvents;
             Assert.Equal(new[] { null, null, "SD", null }, events.Select(e => e.Services[0].SelfDeemedCode));
-            Assert.Equal(new[] { "L", "N", null, null }, events.Select(e => e.ReferralOverrideCode));
+            Assert.Equal(new[] { "L", "N", null, "L" }, events.Select(e => e.ReferralOverrideCode));
         }
 
         [Fact]

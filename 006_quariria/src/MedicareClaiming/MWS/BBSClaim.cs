@@ -60,7 +60,7 @@ namespace quariria.MedicareClaiming.MWS
             if (responseMessage != null)
             {
                 string responseJson = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
-                ResponseServiceMessage errorMessage = JsonConvert.DeserializeObject<ResponseServiceMessage>(responseJson);
+                ResponseServiceMessage errorMessage = JsonConvert.DeserializeObject<ResponseServiceMessage>(responseJson) ?? new ResponseServiceMessage();
                 if (!string.IsNullOrWhiteSpace(errorMessage.HighestSeverity)) 
                 { 
                     responseMsg.AppendLine("HighestSeverity:" + errorMessage.HighestSeverity);
@@ -214,11 +214,11 @@ namespace quariria.MedicareClaiming.MWS
             }
             else if (mwsUrl == MWSUrl.BBS)
             {
-                // For BBS, selfDeemed is declared outside the event loop, so once set it also
-                // applies to the events that follow.
-                bool selfDeemed = false;
+                // For BBS, selfDeemed is reset for each medical event, so it applies only to the
+                // event whose services set it.
                 foreach (MedicalEvent medicalEvent in request.BulkBillStoreForwardClaim.MedicalEvents)
                 {
+                    bool selfDeemed = false;
                     foreach (Service service in medicalEvent.Services)
                     {
                         // A self-deemed code of "SD" or "SS" is dropped when the event already has
@@ -237,11 +237,11 @@ namespace quariria.MedicareClaiming.MWS
             }
             else if (mwsUrl == MWSUrl.BBP)
             {
-                // For BBP only "SD" counts as self-deemed, and the flag likewise carries over to
-                // later events.
-                bool selfDeemed = false;
+                // For BBP only "SD" counts as self-deemed, and the flag is likewise reset for
+                // each event.
                 foreach (MedicalEvent medicalEvent in request.BulkBillStoreForwardClaim.MedicalEvents)
                 {
+                    bool selfDeemed = false;
                     foreach (Service service in medicalEvent.Services)
                     {
                         if (service.SelfDeemedCode == "SD") selfDeemed = true;

@@ -76,7 +76,7 @@ namespace quariria.MedicareClaiming.MWS
             if (responseMessage != null)
             {
                 var responseJson = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
-                var errorMessage = JsonConvert.DeserializeObject<ResponseServiceMessage>(responseJson);
+                var errorMessage = JsonConvert.DeserializeObject<ResponseServiceMessage>(responseJson) ?? new ResponseServiceMessage();
                 if (!string.IsNullOrWhiteSpace(errorMessage.HighestSeverity))
                 {
                     responseMsg.AppendLine("HighestSeverity:" + errorMessage.HighestSeverity);
@@ -217,11 +217,11 @@ namespace quariria.MedicareClaiming.MWS
             }
             else if (mwsUrl == MWSUrl.DVAS)
             {
-                // The flag is set outside the event loop and never reset, so once one event is
-                // self-deemed, every later event is treated as self-deemed too.
-                var isSelfDeemed = false;
+                // The flag is reset for each medical event, so it applies only to the event
+                // whose services set it.
                 foreach (var medicalEvent in request.VAAClaim.MedicalEvents)
                 {
+                    var isSelfDeemed = false;
                     foreach (var service in medicalEvent.Services)
                     {
                         if (service.SelfDeemedCode == "SD" || service.SelfDeemedCode == "SS")
@@ -242,11 +242,11 @@ namespace quariria.MedicareClaiming.MWS
             }
             else if (mwsUrl == MWSUrl.DVAP)
             {
-                // As in the DVA S rule, the flag carries over to later events. Only SD counts
+                // As in the DVA S rule, the flag is reset for each event. Only SD counts
                 // here.
-                var isSelfDeemed = false;
                 foreach (var medicalEvent in request.VAAClaim.MedicalEvents)
                 {
+                    var isSelfDeemed = false;
                     foreach (var service in medicalEvent.Services)
                     {
                         if (service.SelfDeemedCode == "SD")

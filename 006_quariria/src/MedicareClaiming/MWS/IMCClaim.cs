@@ -194,11 +194,11 @@ namespace quariria.MedicareClaiming.MWS
             }
             else if (claim.ServiceTypeCode == "S")
             {
-                // Once one service is self-deemed this stays true for all later events too, not
-                // just its own.
-                var selfDef = false;
+                // selfDef is reset for each event, so a self-deemed service affects only its own
+                // event.
                 foreach (var evt in claim.MedicalEvents)
                 {
+                    var selfDef = false;
                     foreach (var s in evt.Services)
                     {
                         // An override code wins over self-deemed codes on the same event.
