@@ -207,7 +207,7 @@ namespace quariria.MedicareClaiming.MWS
         public int? ToNullableInt(string value)
         {
             // Text that does not parse gives null, not zero.
-            return !int.TryParse(value, out int val) ? default : val;
+            return !int.TryParse(value, out int val) ? (int?)null : val;
         }
         /// <summary>
         /// Amounts are sent in cents: 12.345 gives 1234 (Convert.ToInt32 rounds to even). Zero,
