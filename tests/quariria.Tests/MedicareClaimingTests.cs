@@ -183,6 +183,11 @@ namespace quariria.Tests
             MedicalEvent[] events = bbs.BulkBillStoreForwardClaim.MedicalEvents;
             Assert.Equal(new[] { null, null, "SD", null }, events.Select(e => e.Services[0].SelfDeemedCode));
             Assert.Equal(new[] { "L", "N", null, "L" }, events.Select(e => e.ReferralOverrideCode));
+
+            // DVA specialist: only the self-deemed event goes without an override.
+            var dva = new AlliedHealthClaimRequest("LOC00001") { VAAClaim = new VAAClaim { MedicalEvents = BulkBillRequest("S", (null, null, "SD"), (null, null, null)).BulkBillStoreForwardClaim.MedicalEvents } };
+            Sender<DVAAssistClaim>().FixServiceTypeCodeValidation(dva, MWSUrl.DVAS);
+            Assert.Equal(new[] { null, "N" }, dva.VAAClaim.MedicalEvents.Select(e => e.ReferralOverrideCode));
         }
 
         [Fact]
@@ -216,6 +221,17 @@ namespace quariria.Tests
 
             result = Sender<PatientVerification>().ResponseMessageHandle(@"{""medicareStatus"":{""status"":{""code"":""0"",""text"":""Patient is eligible""}}}");
             Assert.True(result.Success);
+            Assert.Equal("Medicare Status: 0 - Patient is eligible", result.AnyMessage);
+        }
+
+        [Fact]
+        public void ConcessionVerificationAnswer()
+        {
+            // The card is fine but there is no concession: the check fails on the concession.
+            ResponseResult result = Sender<OnlineConcessionVerification>().ResponseMessageHandle(@"{""medicareStatus"":{""status"":{""code"":""0"",""text"":""Patient is eligible""}},
+                ""concessionStatus"":{""status"":{""code"":""9651"",""text"":""No concession entitlement""}}}");
+            Assert.False(result.Success);
+            Assert.Equal("Concession Status: 9651 - No concession entitlement", result.ErrorText);
             Assert.Equal("Medicare Status: 0 - Patient is eligible", result.AnyMessage);
         }
 

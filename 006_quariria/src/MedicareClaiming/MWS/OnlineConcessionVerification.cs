@@ -89,7 +89,7 @@ namespace quariria.MedicareClaiming.MWS
                 {
                     bool cs_success = !string.IsNullOrWhiteSpace(pv_responese.ConcessionStatus.ResponseStatus.Code) && pv_responese.ConcessionStatus.ResponseStatus.Code == "0";
                     var mwsMsg = "Concession Status: " + pv_responese.ConcessionStatus.ResponseStatus.Code + " - " + pv_responese.ConcessionStatus.ResponseStatus.Text;
-                    if (this.Result.Success && cs_success) this.Result.Success = cs_success;
+                    if (this.Result.Success) this.Result.Success = cs_success;
 
                     if (this.Result.Success)
                     {
