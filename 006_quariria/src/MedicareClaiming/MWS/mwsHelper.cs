@@ -118,16 +118,21 @@ namespace quariria.MedicareClaiming.MWS
                     // Reads the text as an integer count of cents and moves the decimal point two
                     // places left, e.g. "1250" becomes 12.50 and "5" is padded to "005" and
                     // becomes 0.05. Text already holding a decimal point is shifted as well, so
-                    // "12.50" yields 1.250. Text that fails to parse falls through to default(T).
+                    // "12.50" yields 0.125. Text that fails to parse falls through to default(T).
                     decimal convertedAmount;
                     if (decimal.TryParse(value, out convertedAmount))
                     {
                         // Padding to three characters keeps at least one digit before the inserted
                         // point, so Insert never gets a negative index.
                         string test = convertedAmount.ToString().PadLeft(3, '0');
-                        test = test.Insert(test.Length - 2, ".");
+                        if (test.Contains("."))
+                            convertedAmount = convertedAmount / 100;
+                        else
+                        {
+                            test = test.Insert(test.Length - 2, ".");
 
-                        convertedAmount = Convert.ToDecimal(test);
+                            convertedAmount = Convert.ToDecimal(test);
+                        }
 
                         return (T)(object)convertedAmount;
                     }
