@@ -79,11 +79,18 @@ namespace quariria.MedicareClaiming
             if (_mwsLogging)
             {
                 // The "urn:uuid:" prefix is stripped so the log holds the bare correlation id.
-                LogMwsMessage( transmissionDate, commonMWSHeader.DhsCorrelationId.Replace("urn:uuid:", ""), payloadBody, commonMWSHeader, httpMethod, url, httpResponse);
+                try
+                {
+                    await LogMwsMessage( transmissionDate, commonMWSHeader.DhsCorrelationId.Replace("urn:uuid:", ""), payloadBody, commonMWSHeader, httpMethod, url, httpResponse).ConfigureAwait(false);
+                }
+                catch (Exception)
+                {
+                    // Logging is best effort and must not affect the request result.
+                }
             }
             return httpResponse;
         }
-        private async void LogMwsMessage(DateTime transmissionTime, string correlationId, string messagePayload, MWSHeader header, HttpMethod httpMethod,string url, HttpResponseMessage response)
+        private async Task LogMwsMessage(DateTime transmissionTime, string correlationId, string messagePayload, MWSHeader header, HttpMethod httpMethod,string url, HttpResponseMessage response)
         {
             
             var responseCode = "";
