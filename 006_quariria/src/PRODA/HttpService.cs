@@ -98,10 +98,9 @@ namespace quariria.PRODA
             //add access token if this is not first time activation
             if (accessToken?.Token != null)
             {
-                // The bearer token is set on the shared client's default headers, not on this
-                // request. It stays on later requests until another token replaces it, so a
-                // first-time activation sent after a token request will still carry the old token.
-                _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken.Token);
+                // The bearer token is set on this request only, not on the shared client's
+                // default headers, so it does not carry over to later requests.
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken.Token);
             }
 
             return await _httpClient.SendAsync(request).ConfigureAwait(false);
