@@ -20,6 +20,8 @@ namespace quariria.Tests
             CryptoService.GenerateKeys(out string publicKey, out string storedPrivateKey);
             var jwk = JsonConvert.DeserializeObject<Dictionary<string, string>>(CryptoService.GeneratePublicJwk("VIP-DEVICE-1", publicKey));
             Assert.Equal(new[] { "RSA", "sig", "RS256", "VIP-DEVICE-1" }, new[] { jwk["kty"], jwk["use"], jwk["alg"], jwk["kid"] });
+            // The key's numbers are base64url without padding.
+            Assert.DoesNotMatch("[+/=]", jwk["n"] + jwk["e"]);
 
             string token;
             using (var rsa = new RSACryptoServiceProvider())
@@ -31,7 +33,7 @@ namespace quariria.Tests
 
             using (var rsa = new RSACryptoServiceProvider())
             {
-                rsa.ImportParameters(new RSAParameters { Modulus = Convert.FromBase64String(jwk["n"]), Exponent = Convert.FromBase64String(jwk["e"]) });
+                rsa.ImportParameters(new RSAParameters { Modulus = Base64Url.Decode(jwk["n"]), Exponent = Base64Url.Decode(jwk["e"]) });
                 var claims = JWT.Decode<Dictionary<string, object>>(token, rsa, JwsAlgorithm.RS256);
                 Assert.Equal("2330016739", claims["iss"]);
                 Assert.Equal(jwk["kid"], JWT.Headers(token)["kid"]);
@@ -42,7 +44,7 @@ namespace quariria.Tests
             var other = JsonConvert.DeserializeObject<Dictionary<string, string>>(CryptoService.GeneratePublicJwk("VIP-DEVICE-2", otherPublicKey));
             using (var rsa = new RSACryptoServiceProvider())
             {
-                rsa.ImportParameters(new RSAParameters { Modulus = Convert.FromBase64String(other["n"]), Exponent = Convert.FromBase64String(other["e"]) });
+                rsa.ImportParameters(new RSAParameters { Modulus = Base64Url.Decode(other["n"]), Exponent = Base64Url.Decode(other["e"]) });
                 Assert.Throws<IntegrityException>(() => JWT.Decode(token, rsa, JwsAlgorithm.RS256));
             }
         }

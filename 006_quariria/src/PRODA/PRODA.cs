@@ -33,8 +33,8 @@ namespace quariria.PRODA {
         }
 
         /// <summary>
-        /// Builds a JSON Web Key from a Base64 public CSP blob. Modulus and exponent use standard
-        /// Base64 from Convert rather than base64url, and kid is set to the device name, which
+        /// Builds a JSON Web Key from a Base64 public CSP blob. Modulus and exponent use unpadded
+        /// base64url, and kid is set to the device name, which
         /// matches the kid header in GenerateSignedJWT.
         /// </summary>
         public static string GeneratePublicJwk(string deviceName, string publicKey)
@@ -43,8 +43,8 @@ namespace quariria.PRODA {
             
             using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider()) {
                 rsa.ImportCspBlob(Convert.FromBase64String(publicKey));
-                jwk.Add("n", Convert.ToBase64String(rsa.ExportParameters(false).Modulus)); 
-                jwk.Add("e", Convert.ToBase64String(rsa.ExportParameters(false).Exponent)); 
+                jwk.Add("n", Convert.ToBase64String(rsa.ExportParameters(false).Modulus).TrimEnd('=').Replace('+', '-').Replace('/', '_')); 
+                jwk.Add("e", Convert.ToBase64String(rsa.ExportParameters(false).Exponent).TrimEnd('=').Replace('+', '-').Replace('/', '_')); 
             }
 
             jwk.Add("kid", deviceName);
@@ -239,12 +239,12 @@ namespace quariria.PRODA {
         /// The key's creation date is taken as 11 days before its expiry, and renewal is due once
         /// more than 72 hours of whole calendar days have passed since then, that is 4 or more
         /// days. For example, expiry on day 20 gives creation on day 9, so keys are renewed from
-        /// day 13. Keys that have already expired return false; a null KeyExpiry gets past the
-        /// first check and then throws on the cast.
+        /// day 13. Keys that have already expired return false; a null KeyExpiry also returns
+        /// false.
         /// </summary>
         private static bool KeysRequireRefresh(Device d)
         {
-            if (d.KeyExpiry < DateTime.Now) return false;
+            if (d.KeyExpiry == null || d.KeyExpiry < DateTime.Now) return false;
             var createDate          = ((DateTime)d.KeyExpiry).AddDays(-11);
             TimeSpan dateDifference = DateTime.Now.Date - createDate.Date;
 
