@@ -74,9 +74,13 @@ namespace quariria.acc
 			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 			// This adds a process-wide callback, so it also affects other HTTPS calls made through
 			// ServicePointManager in the process.
+			ServicePointManager.ServerCertificateValidationCallback -= ValidateServiceCertificate;
 			ServicePointManager.ServerCertificateValidationCallback += ValidateServiceCertificate;
 
 			X509Certificate2 certificate = GetClientCertificate();
+			if (certificate == null) {
+				return null;
+			}
 
 			HttpClientHandler httpHandler = new HttpClientHandler();
 			httpHandler.ClientCertificates.Add(certificate);
@@ -301,9 +305,9 @@ namespace quariria.acc
 						// Checking the response was OK if so deserialize the json content in the Invoice ID as an object.
 						if (response.StatusCode == HttpStatusCode.OK
 							|| response.StatusCode == HttpStatusCode.Accepted) {
-							// Assumes the body is a JSON object; an array or empty body makes this
-							// cast fail, and the failure is caught below.
-							returnObject = (JObject)JsonConvert.DeserializeObject(responseData);
+							// Assumes the body is a JSON object; an array makes this cast fail, and
+							// the failure is caught below. An empty body gives an empty object.
+							returnObject = (JObject)JsonConvert.DeserializeObject(responseData) ?? new JObject();
 						} else if (response.StatusCode == HttpStatusCode.BadRequest) {
 							//responsebody contains the json essage details from ac
 							error = "Validation error: " + responseData;
