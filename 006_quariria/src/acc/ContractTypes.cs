@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Text.RegularExpressions;
 using quariria.model;
@@ -31,6 +32,7 @@ namespace quariria.acc
 		{
 			LastLoaded = DateTime.Now;
 			DoBeginUpdate();
+			HashSet<ContractType> seen = new();
 
 			"select * from [dbo].[r_contrtyp] where [status] = 0".with("", (IDataReader r) => {
 				//ContractTypeId
@@ -43,7 +45,15 @@ namespace quariria.acc
 				ctype.Subsidiser = r.to<string>("subsidiser") ?? "";
 				ctype.Ctype = r.to<string>("conttype") ?? "";
 				ctype.ContractClass = r.to<string>("contclass") ?? "";
+				seen.Add(ctype);
 			});
+			for (int i = List.Count - 1; i >= 0; i--) {
+				ContractType old = (ContractType)List[i];
+				if (!seen.Contains(old)) {
+					IdHash.Remove(old.Id);
+					List.RemoveAt(i);
+				}
+			}
 			Sort();
 			DoEndUpdate();
 		}

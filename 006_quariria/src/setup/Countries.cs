@@ -48,6 +48,7 @@ namespace quariria.setup
         {
 			LastLoaded = DateTime.Now;
 			DoBeginUpdate();
+			HashSet<Country> seen = new HashSet<Country>();
 
 			lanvevel.DatabaseExtensions.with(
 				@"
@@ -83,8 +84,18 @@ namespace quariria.setup
 				// r.to<int> handles it, and that may throw.
 				item.SaccCode = r.to<int>("sacccode").ToString();
 				item.Dirty = false;
+				seen.Add(item);
 			}
 			);
+			for (int i = List.Count - 1; i >= 0; i--)
+			{
+				Country old = (Country)List[i];
+				if (!seen.Contains(old))
+				{
+					IdHash.Remove(old.Id);
+					List.RemoveAt(i);
+				}
+			}
 
 			Sort();
 			DoEndUpdate();
