@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 
@@ -17,18 +18,18 @@ namespace quariria.documents
         /// <summary>
         /// Converts a size string such as "12.50 MB" to bytes: 12.5 * 1024 * 1024 = 13107200. Only
         /// the units gb, mb and kb are recognised, and any other unit gives 0. The decimal
-        /// separator follows the current culture.
+        /// separator is always a dot, whatever the current culture.
         /// </summary>
         private static long DatabaseSizeStringInBytes(string size)
         {
             long bytes = 0;
 
             if (size.ToLower().Contains("gb"))
-                bytes = (long)(Decimal.Parse(size.ToLower().Replace("gb", "").Trim()) * 1024 * 1024 * 1024);
+                bytes = (long)(Decimal.Parse(size.ToLower().Replace("gb", "").Trim(), CultureInfo.InvariantCulture) * 1024 * 1024 * 1024);
             else if (size.ToLower().Contains("mb"))
-                bytes = (long)(Decimal.Parse(size.ToLower().Replace("mb", "").Trim()) * 1024 * 1024);
+                bytes = (long)(Decimal.Parse(size.ToLower().Replace("mb", "").Trim(), CultureInfo.InvariantCulture) * 1024 * 1024);
             else if (size.ToLower().Contains("kb"))
-                bytes = (long)(Decimal.Parse(size.ToLower().Replace("kb", "").Trim()) * 1024);
+                bytes = (long)(Decimal.Parse(size.ToLower().Replace("kb", "").Trim(), CultureInfo.InvariantCulture) * 1024);
 
             return bytes;
         }
