@@ -29,9 +29,11 @@ namespace quariria.ext
                 if (string.Compare(filename, "RTF", StringComparison.OrdinalIgnoreCase) != 0)
                 {
                     // The new extension is the normalized type with its dot removed, so
-                    // "image.JPG" gives ".JPG". The temp file is renamed, leaving the one
-                    // GetTempFileName created in place.
-                    var tempFilename = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), filename);
+                    // "image.JPG" gives ".JPG". The empty file GetTempFileName created is
+                    // deleted once its name has been taken.
+                    var tempBase = System.IO.Path.GetTempFileName();
+                    var tempFilename = System.IO.Path.ChangeExtension(tempBase, filename);
+                    File.Delete(tempBase);
                     File.WriteAllBytes(tempFilename, Convert.FromBase64String(DataContent));
                     // From here on the content is the zipped base64 copy, not the original base64.
                     DataContent = PatientExportHelper.ZipFileAsBase64(tempFilename);
