@@ -77,7 +77,9 @@ namespace quariria.ext
                     if (string.Compare(contentType, "RTF", System.StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         // The contents of the letter are not RTF - as RTF is the only accepted format, we need to convert the file to a zip and store that as the content
-                        var fn = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), contentType);
+                        var tempName = System.IO.Path.GetTempFileName();
+                        var fn = System.IO.Path.ChangeExtension(tempName, contentType);
+                        System.IO.File.Delete(tempName);
                         // The content is base64 at this point, so it is decoded back to the raw
                         // file bytes before zipping; content that is not valid base64 makes this
                         // throw and ends the whole render.
@@ -155,7 +157,9 @@ namespace quariria.ext
                     string extension = (letter?.Extension?.Replace(".", "").ToUpper() ?? "").Trim();
                     if (string.Compare(extension, "RTF", System.StringComparison.OrdinalIgnoreCase) != 0)
                     {
-                        var fn = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), extension);
+                        var tempName = System.IO.Path.GetTempFileName();
+                        var fn = System.IO.Path.ChangeExtension(tempName, extension);
+                        System.IO.File.Delete(tempName);
                         System.IO.File.WriteAllBytes(fn, Convert.FromBase64String(content));
                         content = PatientExportHelper.ZipFileAsBase64(fn);
                         PatientExportHelper.DeleteFileAsync(fn);
