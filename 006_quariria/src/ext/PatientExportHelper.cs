@@ -131,7 +131,7 @@ namespace quariria.ext
             // Falls back to RTF when the MIME type cannot be detected; upper-cased to match the
             // switch labels.
             string fileExt = (Letters.GetMimeTypeAsExtension(bytes) ?? "rtf").ToUpper();
-            var tmpFile = $@"{System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), fileExt)}";
+            var tmpFile = $@"{System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.ChangeExtension(System.IO.Path.GetRandomFileName(), fileExt))}";
             System.IO.File.WriteAllBytes(tmpFile, bytes);
 
             #region File Type Switch
