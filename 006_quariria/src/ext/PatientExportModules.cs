@@ -82,8 +82,8 @@ namespace quariria.ext
         public override XElement Render()
         {
 
-            // Local time, formatted with the current culture's AM/PM designator.
-            return new XElement("ExportDate", System.DateTime.Now.ToString("dd/MM/yyyy h:mm:ss tt"));
+            // Local time, formatted with the invariant culture's separators and AM/PM designator.
+            return new XElement("ExportDate", System.DateTime.Now.ToString("dd/MM/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 

@@ -34,7 +34,7 @@ namespace quariria.ext
         /// Uses a 12-hour clock with an AM/PM marker, unlike the 24-hour log stamps in the
         /// document.
         /// </summary>
-        public override XElement Render() => new XElement("ExportDate", DateTime.Now.ToString("dd/MM/yyyy h:mm:ss tt"));
+        public override XElement Render() => new XElement("ExportDate", DateTime.Now.ToString("dd/MM/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture));
     }
 	#endregion global modules
 
