@@ -64,6 +64,10 @@ namespace quariria.Tests
             Assert.Equal(@"{\rtf1 Review}", File.ReadAllText(Path.Combine(attachments, "Visit 3.rtf")));
             Assert.Equal(scan, File.ReadAllBytes(Path.Combine(attachments, "Document 1 Page 1.JPG")));
             Assert.Equal(@"{\rtf1 Dear Dr Brown}", File.ReadAllText(Path.Combine(attachments, "CorrespondenceOut 1.RTF")));
+
+            // A character that no file name may hold is replaced, so the files stay in the folder chosen.
+            export.Descendants("SURNAME").Single().Value = "Smith/Jones";
+            Assert.Equal(Path.Combine(folder, "Smith_Jones, Jan (42).html"), PatientXMLTransformer.ToHtml(export, folder));
         }
 
         [Fact]

@@ -189,10 +189,10 @@ namespace quariria.ext
 
             string fileName;
 
-            // The file is named "Name (Id)", so the patient name must not hold characters that are
-            // invalid in paths.
-            fileName = Path.Combine(_outputLocation,
-                (GetCurrentPatientName() + " (" + GetCurrentPatientId() + ")"));
+            // The file is named "Name (Id)"; characters that are invalid in file names become '_'.
+            fileName = GetCurrentPatientName() + " (" + GetCurrentPatientId() + ")";
+            foreach (var c in Path.GetInvalidFileNameChars()) fileName = fileName.Replace(c, '_');
+            fileName = Path.Combine(_outputLocation, fileName);
 
             ShowProgressMessages("file to disc..");
             var er = new ExportResults

@@ -173,6 +173,7 @@ namespace quariria.ext
             foreach (var patient in xDoc.Descendants("Patient"))
             {
                 saveName = $"{(patient.Element("SURNAME")?.Value ?? "").Trim()}, {(patient.Element("FIRSTNAME")?.Value ?? "").Trim()} ({(patient.Element("INTERNALID")?.Value ?? "").Trim()})";
+                foreach (var c in Path.GetInvalidFileNameChars()) saveName = saveName.Replace(c, '_');
                 break;
             }
             return saveName;
