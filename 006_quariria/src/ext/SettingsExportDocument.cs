@@ -62,6 +62,7 @@ namespace quariria.ext
 			catch(Exception e)
 			{
 				LogMe(e.Message);
+				_noOfModulesExported = 0;
 			}
 
 			LogMe("Export completed on " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss tt"));
