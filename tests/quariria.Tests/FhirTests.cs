@@ -95,6 +95,11 @@ namespace quariria.Tests
             FhirLocation elsewhere = providers["role-6"].Location;
             Assert.Equal(("Riverside Specialists", "40 River Road", "Townsville", "QLD"), (elsewhere.LocationName, elsewhere.Address.Line, elsewhere.Address.City, elsewhere.Address.State));
             Assert.Equal("Riverside Specialists", elsewhere.ManagingOrganisationName);
+
+            // A payload type coded with display text only is passed over.
+            var textOnly = new Hl7.Fhir.Model.Endpoint();
+            textOnly.PayloadType.Add(new Hl7.Fhir.Model.CodeableConcept { Coding = { new Hl7.Fhir.Model.Coding { Display = "text only" } } });
+            Assert.False(FhirMessaging.Factory.Map(textOnly).DoesSupportSecureMessaging);
         }
     }
 }

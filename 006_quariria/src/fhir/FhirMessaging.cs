@@ -70,8 +70,8 @@ namespace quariria.fhir
         private bool PayloadTypeHas(string value)
         {
             // Codes are compared with case ignored, so "hl7Mdm" and "hl7mdm" in the profile URIs
-            // both match. A null Code throws here instead of being skipped.
-            return _endpoint?.PayloadType.Any(pType => pType.Coding.Any(code => code.Code.Equals(value, StringComparison.InvariantCultureIgnoreCase))) ?? false;
+            // both match. A null Code is skipped as a non-match.
+            return _endpoint?.PayloadType.Any(pType => pType.Coding.Any(code => string.Equals(code.Code, value, StringComparison.InvariantCultureIgnoreCase))) ?? false;
         }
         internal static class Factory
         {
