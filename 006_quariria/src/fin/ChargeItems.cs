@@ -1406,9 +1406,9 @@ public class ChargeItems : DataList
         FeeScalers feeScalers = FeeScalers.All.CurrentFeeScalers();
         // Even rows get the darker shade to give alternating bands.
         bool flag = j % 2 == 0;
-        // Column 3 also enters this branch and reads feeScalers[-1], so the first fee scaler
-        // column is index 4 and the range runs one past the last fee scaler column (3 + Count).
-        if (i >= 3 && i <= feeScalers.Count + 3)
+        // Fee scaler columns run from index 4 to 3 + Count; column 3 (Base Fee) takes the
+        // default shading below.
+        if (i >= 4 && i <= feeScalers.Count + 3)
         {
             FeeScaler feeScaler = (FeeScaler)feeScalers[i - 4];
             if (feeScaler != null && feeScaler.BasedOnFeeScalerId.HasValue)
