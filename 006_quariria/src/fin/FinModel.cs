@@ -171,18 +171,21 @@ namespace quariria.fin
                         // date. Equal start dates keep the first row seen.
                         if(!last.StartDate.HasValue)
                         {
-                            // The replacement goes into List but not into IdHash, so IdHash keeps
-                            // the Id of the first row seen for the code. Looking up the Id of the
-                            // row now in the list can therefore miss.
+                            // The replacement goes into both List and IdHash, so IdHash holds the
+                            // Id of the row now in the list.
                             List.RemoveAt(List.Count - 1);
+                            IdHash.Remove(last.Id);
                             List.Add(l);
+                            IdHash.Add(l.Id, l);
                         }
                         else if(l.StartDate is not null)
                         {
                             if(l.StartDate.Value.Ticks > last.StartDate.Value.Ticks)
                             {
                                 List.RemoveAt(List.Count - 1);
+                                IdHash.Remove(last.Id);
                                 List.Add(l);
+                                IdHash.Add(l.Id, l);
                             }
                         }
                     }
@@ -444,14 +447,18 @@ namespace quariria.fin
                     if (!last.StartDate.HasValue)
                     {
                         List.RemoveAt(List.Count - 1);
+                        IdHash.Remove(last.Id);
                         List.Add(chargeItem);
+                        IdHash.Add(chargeItem.Id, chargeItem);
                     }
                     else if (chargeItem.StartDate is not null)
                     {
                         if (chargeItem.StartDate.Value.Ticks > last.StartDate.Value.Ticks)
                         {
                             List.RemoveAt(List.Count - 1);
+                            IdHash.Remove(last.Id);
                             List.Add(chargeItem);
+                            IdHash.Add(chargeItem.Id, chargeItem);
                         }
                     }
                 }
@@ -585,14 +592,18 @@ namespace quariria.fin
                             if (!last.StartDate.HasValue)
                             {
                                 List.RemoveAt(List.Count - 1);
+                                IdHash.Remove(last.Id);
                                 List.Add(l);
+                                IdHash.Add(l.Id, l);
                             }
                             else if (l.StartDate is not null)
                             {
                                 if (l.StartDate.Value.Ticks > last.StartDate.Value.Ticks)
                                 {
                                     List.RemoveAt(List.Count - 1);
+                                    IdHash.Remove(last.Id);
                                     List.Add(l);
+                                    IdHash.Add(l.Id, l);
                                 }
                             }
                         }
