@@ -51,8 +51,7 @@ namespace quariria.fin
         }
 
         /// <summary>
-        /// Reverse of toString. "T" has no case here, so it falls to the default. Any unknown or
-        /// null code gives Consultation, not Transfer.
+        /// Reverse of toString. Any unknown or null code gives Consultation.
         /// </summary>
         public static TransactionType toTransactionType(this string type)
         {
@@ -92,6 +91,8 @@ namespace quariria.fin
                     return TransactionType.Writeoff;
                 case "Y":
                     return TransactionType.BatchRefund;
+                case "T":
+                    return TransactionType.Transfer;
                 default:
                     return TransactionType.Consultation;
             }
