@@ -16,7 +16,7 @@ namespace quariria.fin.ageddebtors
 		{
 			get { return _agingDate; }
 			set
-			{ if (value.Ticks != _agingDate.Ticks) { _agingDate = value; ParametersChanged(); } }
+			{ if (value.Ticks != _agingDate.Ticks) { _agingDate = value; SetOverdueDates(); ParametersChanged(); } }
 		}
 
 		AgedDebtorsDebtAgeFilters _debtAgeFilters;
@@ -189,6 +189,20 @@ namespace quariria.fin.ageddebtors
 			}
 		}
 
+		private void SetOverdueDates()
+		{
+			FinancialOptions o = new FinancialOptions();
+			_overdueDate1 = FromDate(_agingDate, -o.Stat1odue, o.StatOdtype);
+			_overdueDate2 = FromDate(_agingDate, -o.Stat2odue, o.StatOdtype);
+			_overdueDate3 = FromDate(_agingDate, -o.Stat3odue, o.StatOdtype);
+		}
+
+		private static string SortProviderName(int providerId)
+		{
+			Provider provider = Providers.All.FindById(providerId);
+			return provider == null ? "" : provider.Name;
+		}
+
 		public void Run()
 		{
 			_reportRunning = true;
@@ -198,7 +212,6 @@ namespace quariria.fin.ageddebtors
 			LoadDebtors();
 			LoadPayments();
 			Statics.ProgressBar.Show("Grouping and sorting data.");
-			CalculateTotals();
 			Group();
 			// Credits are offset against older debt only after grouping, because before that each
 			// row is a single debit or credit item and there is nothing in the other periods to
@@ -206,6 +219,7 @@ namespace quariria.fin.ageddebtors
 			RemoveNegatives();
 			RemoveZeroes();
 			ApplyDebtAgeFilters();
+			CalculateTotals();
 			// Sort runs after filtering because the display order depends on the final set of
 			// detail rows, with subtotal, heading and spacer rows grouped by their split values.
 			Sort();
@@ -926,16 +940,15 @@ namespace quariria.fin.ageddebtors
 									switch (_sortBy)
 									{
 										case AgedDebtorsSortBy.Provider:
-											// These lookups expect the provider and revenue
-											// account to exist; a missing one would throw during
-											// the sort.
-											compare = Providers.All.FindById(x2.ProviderId).Name.CompareTo(Providers.All.FindById(y2.ProviderId).Name);
+											// A missing provider or revenue account sorts as an
+											// empty name.
+											compare = SortProviderName(x2.ProviderId).CompareTo(SortProviderName(y2.ProviderId));
 											break;
 										case AgedDebtorsSortBy.Location:
 											compare = x2.Location.CompareTo(y2.Location);
 											break;
 										case AgedDebtorsSortBy.Revenue:
-											compare = RevenueAccounts.All.FindById(x2.RevenueId).Name.CompareTo(RevenueAccounts.All.FindById(y2.RevenueId).Name);
+											compare = (RevenueAccounts.All.FindById(x2.RevenueId)?.Name ?? "").CompareTo(RevenueAccounts.All.FindById(y2.RevenueId)?.Name ?? "");
 											break;
 										case AgedDebtorsSortBy.Current:
 											compare = x2.Current.CompareTo(y2.Current);
