@@ -162,6 +162,9 @@ namespace quariria.Tests
             Assert.Equal(50m, item.GetFeeScalerFee(scaler, Today, child, "M"));
             Assert.Equal(40m, item.GetFeeScalerFee(scaler, Today, child, "F"));
             Assert.Equal(40m, item.GetFeeScalerFee(scaler, Today, adult, "F"));
+            // The end age is inclusive, and a year past it the rule stops (ages count to the real today).
+            Assert.Equal(50m, item.GetFeeScalerFee(scaler, Today, DateTime.Today.AddYears(-15).AddDays(-30), "M"));
+            Assert.Equal(107.30m, item.GetFeeScalerFee(scaler, Today, DateTime.Today.AddYears(-16).AddDays(-30), "M"));
         }
 
         [Fact]
@@ -299,6 +302,13 @@ namespace quariria.Tests
             Assert.Equal(new int?[] { 1 }, entries.Filter("StockType", "Purchase").List.Select(e => e.Id));
             Assert.Equal(new int?[] { 2, 3 }, entries.FilterByDate(new DateTime(2024, 6, 5), new DateTime(2024, 6, 12)).List.Select(e => e.Id));
             Assert.Equal(110m, entries.FindById(1).DerivedFee(10, 100m, false));
+        }
+
+        [Fact]
+        public void EveryTransactionTypeReadsBackFromItsCode()
+        {
+            foreach (TransactionType t in Enum.GetValues(typeof(TransactionType)))
+                Assert.Equal(t, t.toString().toTransactionType());
         }
 
         #region reports

@@ -247,7 +247,7 @@ namespace quariria.fin.orgs
                         //get the number of years
                         int patientAge = (int)Math.Floor(ageTimeSpan.Days / 365.25);
                         //check that the age falls within range of the rule
-                        if (patientAge < _ageStart | patientAge > _ageEnd + 1)
+                        if (patientAge < _ageStart | patientAge > _ageEnd)
                         {
                             //the patient does not fit within the correct age range
                             ruleFlag = false;
