@@ -431,13 +431,17 @@ namespace quariria.fin.orgs
                     ItemFeeScalersProvider itemFeeScalerProviders = chargeItem.ItemFeeScalersProviders.FindById(ChargeItems.All.SelectedProvider.Id);
                     if (itemFeeScalerProviders == null)
                     {
-                        // A provider entry is created with fee 0 only when the item has no entry
-                        // for that provider at all.
+                        // A scaler with fee 0 is added when the item has no entry for that
+                        // provider, or when its entry does not hold this scaler yet.
                         feeScaler = chargeItem.ItemFeeScalersProviders.Add(ChargeItems.All.SelectedProvider, _id, _name, 0);
                     }
                     else
                     {
                         feeScaler = itemFeeScalerProviders.FindById(_id);
+                        if (feeScaler == null)
+                        {
+                            feeScaler = chargeItem.ItemFeeScalersProviders.Add(ChargeItems.All.SelectedProvider, _id, _name, 0);
+                        }
                     }
 
                     feeScaler.PrivateFeeScale = privateFeeScale;
