@@ -652,6 +652,8 @@ namespace quariria.fin.orgs
                     {
                         subsidiser = findItemSubsidisersProvider.FindById(this._id);
                     }
+                    if (subsidiser == null)
+                        subsidiser = chargeItem.ItemSubsidisersProviders.Add(ChargeItems.All.SelectedProvider, this.Id, this.Name, 0);
                     subsidiser.PrivateFeeScale = privateFeeScale;
                     subsidiser.Save(chargeItem, ChargeItems.All.SelectedProvider);
                 }
