@@ -350,6 +350,9 @@ namespace quariria.fin.summary
 
             Quantity = fsd.Quantity;
             QuantityPayments = fsd.QuantityPayments;
+            GST = fsd.GST;
+            TotalBilledGST = fsd.TotalBilledGST;
+            TotalReceivedGST = fsd.TotalReceivedGST;
 
             TotalOrganisationBilledGross = fsd.TotalOrganisationBilledGross;
             TotalOrganisationBilledAdjustments = fsd.TotalOrganisationBilledAdjustments;
