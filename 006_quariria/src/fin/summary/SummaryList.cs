@@ -2188,15 +2188,15 @@ LEFT OUTER JOIN dbo.[u_ds] on ([u_ds].[dsid] = dbo.[u_transact].[fk_ds_dsid])";
                                         result = (x2.ItemCategory ?? "").CompareTo(y2.ItemCategory ?? "");
                                         break;
                                     case SummarySortBy.Provider:
-                                        // FindById returns null for an unknown id, and taking its
-                                        // name then throws.
-                                        result = Providers.All.FindById(x2.ProviderId).Name.CompareTo(Providers.All.FindById(y2.ProviderId).Name);
+                                        // FindById returns null for an unknown id, which sorts as
+                                        // an empty name.
+                                        result = (Providers.All.FindById(x2.ProviderId)?.Name ?? "").CompareTo(Providers.All.FindById(y2.ProviderId)?.Name ?? "");
                                         break;
                                     case SummarySortBy.Location:
-                                        result = Providers.All.FindById(x2.ProviderId).LocationDescription.CompareTo(Providers.All.FindById(y2.ProviderId).LocationDescription);
+                                        result = (Providers.All.FindById(x2.ProviderId)?.LocationDescription ?? "").CompareTo(Providers.All.FindById(y2.ProviderId)?.LocationDescription ?? "");
                                         break;
                                     case SummarySortBy.Revenue:
-                                        result = RevenueAccounts.All.FindById(x2.RevenueId).Name.CompareTo(RevenueAccounts.All.FindById(y2.RevenueId).Name);
+                                        result = (RevenueAccounts.All.FindById(x2.RevenueId)?.Name ?? "").CompareTo(RevenueAccounts.All.FindById(y2.RevenueId)?.Name ?? "");
                                         break;
                                     case SummarySortBy.PayType:
                                         result = x2.PaymentType.CompareTo(y2.PaymentType);

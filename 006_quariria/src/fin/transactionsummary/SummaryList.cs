@@ -1163,19 +1163,19 @@ namespace quariria.fin.transactionsummary
                                                 t1 = (a.ItemCategory ?? "").CompareTo(b.ItemCategory ?? "");
                                                 break;
                                             case SummarySortBy.Provider:
-                                                // This looks up both providers by id and reads Name
-                                                // directly, so each detail row compared here needs a
-                                                // provider that FindById returns.
-                                                t1 = Providers.All.FindById(a.ProviderId).Name.CompareTo(Providers.All.FindById(b.ProviderId).Name);
+                                                // This looks up both providers by id and compares
+                                                // their names, using an empty name when FindById
+                                                // returns no provider.
+                                                t1 = (Providers.All.FindById(a.ProviderId)?.Name ?? "").CompareTo(Providers.All.FindById(b.ProviderId)?.Name ?? "");
                                                 break;
                                             case SummarySortBy.Location:
                                                 t1 = a.Location.CompareTo(b.Location);
                                                 break;
                                             case SummarySortBy.Revenue:
-                                                // Revenue names are read straight from the lookup,
-                                                // so each compared detail row needs a revenue
-                                                // account that FindById returns.
-                                                t1 = RevenueAccounts.All.FindById(a.RevenueId).Name.CompareTo(RevenueAccounts.All.FindById(b.RevenueId).Name);
+                                                // Revenue names are read from the lookup, using an
+                                                // empty name when FindById returns no revenue
+                                                // account.
+                                                t1 = (RevenueAccounts.All.FindById(a.RevenueId)?.Name ?? "").CompareTo(RevenueAccounts.All.FindById(b.RevenueId)?.Name ?? "");
                                                 break;
                                             case SummarySortBy.HasGST:
                                                 // The negation puts rows with GST before rows
