@@ -52,8 +52,8 @@ namespace quariria.healthidentifiers {
                 // cache's own load first.
                 hips.HIProviderSpecialty			= HIProviderSpecialtyList.All.FindById(DatabaseExtensions.to<int>("fk_hiproviderspecialty_hiproviderspecialtyid", row));
                 // The provider type is copied from the specialty. A specialisation whose specialty
-                // key is not found makes this line throw.
-                hips.HIProviderType					= hips.HIProviderSpecialty.HIProviderType;
+                // key is not found gets no provider type.
+                hips.HIProviderType					= hips.HIProviderSpecialty != null ? hips.HIProviderSpecialty.HIProviderType : null;
                 hips.Status			                = DatabaseExtensions.to<byte>("status", row);
             });
             this.DoEndUpdate();
