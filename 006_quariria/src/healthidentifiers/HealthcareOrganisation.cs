@@ -43,12 +43,12 @@ namespace quariria.healthidentifiers {
         private Town _town = null;
 
         /// <summary>
-        /// The address setters raise DoDataChanged; Town does not.
+        /// The address setters raise DoDataChanged.
         /// </summary>
         public string BuildingBox { get { return this._buildingBox; } set { if (value != this._buildingBox) { this._buildingBox = value; DoDataChanged(); } } }
         public string StreetNumber { get { return this._streetNumber; } set { if (value != this._streetNumber) { this._streetNumber = value; DoDataChanged(); } } }
         public string StreetName { get { return this._streetName; } set { if (value != this._streetName) { this._streetName = value; DoDataChanged(); } } }
-        public Town Town { get { return this._town; } set { if (value != this._town) { this._town = value; } } }
+        public Town Town { get { return this._town; } set { if (value != this._town) { this._town = value; DoDataChanged(); } } }
 
         /// <summary>
         /// Empty parts are skipped. For example box "2", number "10", street "Main St" and town

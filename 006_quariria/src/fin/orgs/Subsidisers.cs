@@ -412,8 +412,8 @@ namespace quariria.fin.orgs
 
     #region Unit
     /// <summary>
-    /// Holds a hospital unit. Changing the address fields raises DataChanged. Changing the facility
-    /// parent, town, campus code or facility type only stores the new value.
+    /// Holds a hospital unit. Changing the address fields or town raises DataChanged. Changing the
+    /// facility parent, campus code or facility type only stores the new value.
     /// </summary>
     public class Unit : FinancialOrganisation
     {
@@ -484,6 +484,7 @@ namespace quariria.fin.orgs
                 if (!ReferenceEquals(value, _town))
                 {
                     _town = value;
+                    DoDataChanged();
                 }
             }
         }
