@@ -3,6 +3,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using lanvevel;
+using quariria.healthidentifiers;
 using quariria.model;
 using quariria.setup;
 using Xunit;
@@ -55,6 +56,15 @@ namespace quariria.Tests
             Assert.Equal(new int?[] { 3 }, users.Filter("Initials", "a").List.Select(u => u.Id));
             Assert.Empty(users.Filter("Name", "mith").List);
             Assert.Null(users.Match("Name", "Jones"));
+        }
+
+        [Fact]
+        public void HealthcareOrganisationWithNoNameStillFiltersByName()
+        {
+            var list = new HealthcareOrganisations(null);
+            list.Add(1, "Ayr Hospital");
+            list.Add(2, "").Name = null;
+            Assert.Equal(new int?[] { 1 }, list.Filter("Name", "ayr").List.Select(o => o.Id));
         }
 
         [Fact]

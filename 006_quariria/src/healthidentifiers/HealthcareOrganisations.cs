@@ -147,7 +147,7 @@ namespace quariria.healthidentifiers {
                     check = mtch.IsMatch(io.ShortCode);
                 }
                 else if (type == "Name") {
-                    check = mtch.IsMatch(io.Name);
+                    check = mtch.IsMatch(io.Name ?? "");
                 }
                 // An item that fails the chosen filter is still kept when its "ShortCode, Name"
                 // text starts with the raw match, and this applies to Status filters too.
