@@ -168,7 +168,7 @@ namespace quariria.setup
                 }
                 else if (type == "Name")
                 {
-                    include = r.IsMatch(item.Name);
+                    include = r.IsMatch(item.Name ?? "");
                 }
                 else if (type == "Code")
                 {
@@ -247,6 +247,12 @@ Exec dbo.[MapLevel2EthnicitiesToLevel4]", ""
 
 		public EthnicitiesCoded(DataItem owner) : base(owner)
 		{
+		}
+
+		public override void Refresh()
+		{
+			Ethnicities.All.Refresh();
+			Load();
 		}
 
 		/// <summary>
