@@ -63,9 +63,9 @@ namespace quariria.setup
                 f._statpaydat = DatabaseExtensions.to<byte>("statpaydat", r);
                 f._statseprev = DatabaseExtensions.to<byte>("statseprev", r);
                 f._initialItemid = DatabaseExtensions.to<int?>("fk_statisfee_itemid", r);
-                // This is read as a non-null int even though OverdueItemid is int?, so a null
-                // column here never gives a null property.
-                f._overdueItemid = DatabaseExtensions.to<int>("fk_statodfee_itemid", r);
+                // This is read as int?, matching OverdueItemid, so a null column here gives a
+                // null property.
+                f._overdueItemid = DatabaseExtensions.to<int?>("fk_statodfee_itemid", r);
                 f._statIndividual = DatabaseExtensions.to<byte>("statindiv", r);
                 f._statAddfee = DatabaseExtensions.to<byte>("stataddfee", r);
                 f._providerid = DatabaseExtensions.to<int?>("fk_statprov_providerid", r);
@@ -485,8 +485,8 @@ namespace quariria.setup
         }
 
         /// <summary>
-        /// The nullable type allows null to be set, but the constructor only ever assigns a
-        /// non-null value here.
+        /// The nullable type allows null to be set, and the constructor assigns null here when
+        /// the column is null.
         /// </summary>
         private int? _overdueItemid = null;
         public int? OverdueItemid
