@@ -78,15 +78,17 @@ namespace quariria.setup
                 from dbo.u_woption left outer join dbo.u_master on (u_master.[masterid] = u_woption.[kioskmasterid])
                 where u_woption.[iskiosk] = 1 and u_woption.[status] = 0 and u_woption.[loggedintimestamp] >= dateadd(second, -31, getdate())
             ";
+            HashSet<int?> seen = new HashSet<int?>();
             sql.with("", (r) =>
             {
                 Kiosk k = FindById("woptionid".to<int>(r));
                 if (k == null)
                 {
-                    // Kiosks that drop out of the query are not removed here; only rows that are
-                    // returned get added or updated.
+                    // Rows that are returned get added or updated here; kiosks that drop out of
+                    // the query are removed after the read.
                     k = Add("woptionid".to<int>(r), "name".to<string>(r)??"");
                 }
+                seen.Add(k.Id);
 
 
                 k.Name = "name".to<string>(r) ?? "";
@@ -102,6 +104,11 @@ namespace quariria.setup
                 // changed.
                 k.Dirty = false;
             });
+            foreach (Kiosk stale in List.Cast<Kiosk>().Where(x => !seen.Contains(x.Id)).ToList())
+            {
+                List.Remove(stale);
+                IdHash.Remove(stale.Id);
+            }
             Sort();
             SelectedIndex = 0;
             DoEndUpdate();
