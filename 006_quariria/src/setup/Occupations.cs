@@ -127,11 +127,11 @@ namespace quariria.setup
                 }
                 else if (type == "Code")
                 {
-                    matched = regex.IsMatch(item.Code);
+                    matched = regex.IsMatch(item.Code ?? "");
                 }
                 else if (type == "Name")
                 {
-                    matched = regex.IsMatch(item.Name);
+                    matched = regex.IsMatch(item.Name ?? "");
                 }
 
                 // Fallback keeps items whose display text begins with the match, even when the
@@ -193,6 +193,13 @@ namespace quariria.setup
         public OccupationsCoded(DataItem owner) : base(owner) { }
 
         #endregion
+
+        public override void Refresh()
+        {
+            Occupations.All.Refresh();
+
+            Load();
+        }
 
         /// <summary>
         /// Hides the base Load, so which version runs depends on the static type of the variable;
