@@ -230,7 +230,7 @@ namespace quariria.setup
         public string OtherSTD { get => _otherSTD; set { if (value != _otherSTD) { _otherSTD = value; } } }
         public string OtherISD { get => _otherISD; set { if (value != _otherISD) { _otherISD = value; } } }
         /// <summary>
-        /// Only the clinic, practice, address lines and preferred communication raise
+        /// Only the clinic, practice, address lines, town and preferred communication raise
         /// DoDataChanged; the other setters change the field silently.
         /// </summary>
         public string ClinicName { get => _clinicName; set { if (value != _clinicName) { _clinicName = value; DoDataChanged(); } } }
@@ -238,7 +238,7 @@ namespace quariria.setup
         public string BuildingBox { get => _buildingBox; set { if (value != _buildingBox) { _buildingBox = value; DoDataChanged(); } } }
         public string StreetNumber { get => _streetNumber; set { if (value != _streetNumber) { _streetNumber = value; DoDataChanged(); } } }
         public string StreetName { get => _streetName; set { if (value != _streetName) { _streetName = value; DoDataChanged(); } } }
-        public Town Town { get => _town; set { if (value != _town) { _town = value; } } }
+        public Town Town { get => _town; set { if (value != _town) { _town = value; DoDataChanged(); } } }
         public string ProviderNZMC { get => _providerNZMC; set { if (value != _providerNZMC) { _providerNZMC = value; } } }
         public string ProviderIRD { get => _providerIRD; set { if (value != _providerIRD) { _providerIRD = value; } } }
         public string ProviderACCPayee { get => _providerACCPayee; set { if (value != _providerACCPayee) { _providerACCPayee = value; } } }
@@ -651,8 +651,10 @@ namespace quariria.setup
         /// <summary>
         /// Follows the charges-provider chain to the provider that actually bills. The chain ends
         /// at a provider with no charges provider, at one that points to itself, or at an id not
-        /// found in Providers.All. In the last case the provider reached so far is returned. For
-        /// example, A points to B and B has none, so A resolves to B.
+        /// found in Providers.All. In the last case the provider reached so far is returned. If the
+        /// chain loops back to a provider already visited, the last provider before the repeat is
+        /// returned. For example, A points to B and B has none, so A resolves to B; if B points
+        /// back to A instead, A still resolves to B.
         /// </summary>
         public Provider ActualChargesProvider()
         {
@@ -668,8 +670,18 @@ namespace quariria.setup
                 }
                 else
                 {
-                    var p = Providers.All.FindById(_chargesProviderId);
-                    return p == null ? this : p.ActualChargesProvider();
+                    var current = this;
+                    var seen = new HashSet<Provider> { this };
+                    while (current._chargesProviderId != null && current._chargesProviderId != current._id)
+                    {
+                        var p = Providers.All.FindById(current._chargesProviderId);
+                        if (p == null || !seen.Add(p))
+                        {
+                            return current;
+                        }
+                        current = p;
+                    }
+                    return current;
                 }
             }
         }
