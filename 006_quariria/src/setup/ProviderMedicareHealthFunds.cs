@@ -131,14 +131,14 @@ namespace quariria.setup
             {
                 wtype = "None";
             }
-            // Needs a health fund; the principal-provider column is blank when none is set.
-            return new String[] { _healthFund.Name, _healthFund.Brandid, _payeeId, wtype, _principalProvider != null ? _principalProvider.Name + " " + _principalProvider.LocationDescription : "" } ;
+            // The fund columns are blank when no health fund is set; the principal-provider column is blank when none is set.
+            return new String[] { _healthFund != null ? _healthFund.Name : "", _healthFund != null ? _healthFund.Brandid : "", _payeeId, wtype, _principalProvider != null ? _principalProvider.Name + " " + _principalProvider.LocationDescription : "" } ;
 		}
 
         public override string ToString()
         {
-            // Assumes both the original provider and the health fund are set.
-            return _originalProivder.Name + " " + _originalProivder.LocationDescription + " " + _healthFund.Brandid;
+            // The provider part is blank when no original provider is set; the fund part is blank when no health fund is set.
+            return (_originalProivder != null ? _originalProivder.Name + " " + _originalProivder.LocationDescription : "") + " " + (_healthFund != null ? _healthFund.Brandid : "");
         }
     }
 }
