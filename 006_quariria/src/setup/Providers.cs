@@ -221,6 +221,7 @@ namespace quariria.setup
             }, updatedDate);
 
             if (updatedDate == null) ProgressBar.Show("Loading provider numbers");
+            if (updatedDate == null || updatedProviders.Count > 0)
             ("select [fk_provider_providerid], [type], [number] from dbo.u_provnum with(nolock)" + (updatedDate != null ? " Where [fk_provider_providerid] in (" + string.Join(",", updatedProviders) + ")" : "")).with("", r =>
             {
                 Provider provider = FindById(r.to<int>("fk_provider_providerid"));
@@ -299,7 +300,7 @@ namespace quariria.setup
             "select [fk_provider_providerid], [fk_allowuserid_uoptionid], [type] from dbo.u_provallowusers where [status] = 0".with("", r =>
             {
                 Provider provider = FindById(r.to<int>("fk_provider_providerid"));
-                if (provider != null)
+                if (provider != null && (updatedDate == null || updatedProviders.Contains(provider.Id.Value)))
                 {
                     if (r.to<string>("type") == "MED") {
                         provider.AllowedMedicalUserIds.Add(r.to<int>("fk_allowuserid_uoptionid"));
