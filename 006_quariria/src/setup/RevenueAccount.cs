@@ -63,8 +63,7 @@ namespace quariria.setup
 				t.AccountNo = r.to<string>( "actnumber" ) ?? "";
 				t.GSTNo = r.to<string>( "gst" ) ?? "";
 				t.Tags = r.to<string>( "tags" ) ?? "";
-			    // HPIVendor is read here, but Save neither inserts nor updates it, so edits to it
-			    // are not persisted.
+			    // HPIVendor is read here, and Save inserts and updates it.
 			    t.HPIVendor = r.to<string>( "hpivendor" ) ?? "";
 				t.Dirty = false;
 			} );
@@ -331,24 +330,24 @@ namespace quariria.setup
                     (
                         [name], [backcolor], [forecolor], [bank], [branch],
                         [actnumber], [gst], [tags], [updated], [modifier],
-                        [created], [creator], [status]
+                        [created], [creator], [status], [hpivendor]
                     )
                     values
                     (
                         @name, @backcolor, @forecolor, @bank, @branch,
                         @accountno, @gstno, @tags, getdate(), @user, 
-                        getdate(), @user, @status
+                        getdate(), @user, @status, @hpivendor
                     );
                     select scope_identity()
                 ", @"
                         @name varchar(max), @backcolor int, @forecolor int, @bank varchar(max), @branch varchar(max),
-                        @accountno varchar(max), @gstno varchar(max), @tags varchar(max), @user varchar(max), @status int
+                        @accountno varchar(max), @gstno varchar(max), @tags varchar(max), @user varchar(max), @status int, @hpivendor varchar(max)
                     ", ( IDataReader r ) => {
 
 					// The id comes from scope_identity, which SQL returns as a decimal, so it is
 					// converted rather than cast.
 					_id = Convert.ToInt32( r.GetValue( 0 ) );
-				}, _name, _backColor, _foreColor, _bank, _branch, _accountNo, _gstNo, _tags, lanvevel.DatabaseConnector.UserName, _status );
+				}, _name, _backColor, _foreColor, _bank, _branch, _accountNo, _gstNo, _tags, lanvevel.DatabaseConnector.UserName, _status, _hpiVendor );
 				// The list's id hash was built while the id was null, so it is rebuilt to find the
 				// item by its new id.
 				if( DataList != null ) DataList.RefreshHash();
@@ -357,14 +356,14 @@ namespace quariria.setup
 			{
 				DatabaseExtensions.with(@"
                     update dbo.u_revenue set 
-                        [name] = @name, [backcolor] = @backcolor, [forecolor] = @forecolor, [bank] = @bank, [branch] = @branch,
+                        [name] = @name, [backcolor] = @backcolor, [forecolor] = @forecolor, [bank] = @bank, [branch] = @branch, [hpivendor] = @hpivendor,
                         [actnumber] = @accountno, [gst] = @gstno, [tags] = @tags, [updated] = getdate(), [modifier] = @user, [status] = @status 
                     where
                         [revenueid] = @id
                 ", @"
                         @name varchar(max), @backcolor int, @forecolor int, @bank varchar(max), @branch varchar(max),
-                        @accountno varchar(max), @gstno varchar(max), @tags varchar(max), @user varchar(max), @status int, @id int
-                    ", _name, _backColor, _foreColor, _bank, _branch, _accountNo, _gstNo, _tags, lanvevel.DatabaseConnector.UserName, _status, _id );
+                        @accountno varchar(max), @gstno varchar(max), @tags varchar(max), @user varchar(max), @status int, @id int, @hpivendor varchar(max)
+                    ", _name, _backColor, _foreColor, _bank, _branch, _accountNo, _gstNo, _tags, lanvevel.DatabaseConnector.UserName, _status, _id, _hpiVendor );
 			}
 		}
 	}
