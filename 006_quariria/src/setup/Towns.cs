@@ -353,18 +353,18 @@ namespace quariria.setup
             }
             else
             {
-                // The update does not write the name column, so a rename of an existing town is
-                // not saved.
+                // The update writes the name column too, so a rename of an existing town is
+                // saved.
                 DatabaseExtensions.with(@"
                     update u_town set
-                        [city] = @city, [std] = @std, [region] = @region, [postcode] = @postcode, [state] = @state,
+                        [name] = @name, [city] = @city, [std] = @std, [region] = @region, [postcode] = @postcode, [state] = @state,
                         [fk_country_countryid] = @countryid, [updated] = getdate(), [modifier] = @username 
                     where
                         [townid] = @townid
                 ", @"
-                        @city varchar(max), @std varchar(max), @region varchar(max), @postcode varchar(max), @state varchar(max),
+                        @name varchar(max), @city varchar(max), @std varchar(max), @region varchar(max), @postcode varchar(max), @state varchar(max),
                         @countryid int, @username varchar(max), @townid int
-                    ", _city, _std, _region, _postcode, _state, _country, DatabaseConnector.UserName, _id);
+                    ", _name, _city, _std, _region, _postcode, _state, _country, DatabaseConnector.UserName, _id);
             }
         }
 
