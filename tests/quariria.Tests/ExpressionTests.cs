@@ -70,6 +70,10 @@ namespace quariria.Tests
             Assert.False(NewRule("less than", "today-10").Evaluate("25/12/2999"));
             Assert.True(NewRule("equals", "Yes").Evaluate("1"));
             Assert.True(NewRule("in", "A,B,C").Evaluate("B"));
+            Assert.False(NewRule("in", "AB,C").Evaluate("A"));
+            Assert.False(NewRule("in", "A,B").Evaluate(""));
+            Assert.True(NewRule("equals", "today+0").Evaluate(DateTime.Today.ToString("dd/MM/yyyy")));
+            Assert.False(NewRule("less than", "today-0").Evaluate(DateTime.Today.ToString("dd/MM/yyyy")));
             Assert.False(NewRule("equals", "x").Evaluate(null));
         }
 

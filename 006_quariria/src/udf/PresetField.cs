@@ -539,12 +539,12 @@ namespace quariria.udf
             // text may be simple function of "Today" with + or - (i.e. today+10)
             text = text.ToLower().Replace(" ", "");
 
-            // "Today + 10" becomes "today+10", giving now plus 10 days. If the number does not
-            // parse, it still returns true with the current time.
+            // "Today + 10" becomes "today+10", giving today plus 10 days. If the number does not
+            // parse, it still returns true with today's date.
             if (text.StartsWith("today+"))
             {
-                // DateTime.Now carries the time of day, so the result is never midnight.
-                dt = DateTime.Now;
+                // DateTime.Today carries no time of day, so the result is always midnight.
+                dt = DateTime.Today;
                 int days = 0;
                 if (int.TryParse(text.Split('+')[1], out days))
                     dt = dt.AddDays(days);
@@ -552,7 +552,7 @@ namespace quariria.udf
             }
             else if (text.StartsWith("today-"))
             {
-                dt = DateTime.Now;
+                dt = DateTime.Today;
                 int days = 0;
                 if (int.TryParse(text.Split('-')[1], out days))
                     dt = dt.AddDays(-days);
@@ -668,7 +668,7 @@ namespace quariria.udf
                     else if (_operator == "contains")
                         ok = fieldValue.Contains(_value);
                     else if (_operator == "in")
-                        ok = _value.Contains(fieldValue);
+                        ok = _value.Split(',').Any(v => v.Trim() == fieldValue.Trim());
                 }
 
                 return ok;
