@@ -52,9 +52,10 @@ namespace quariria.udf
 
             SqlCommand cmd = new SqlCommand(query, con);
             cmd.CommandTimeout = 300;
-            IDataReader reader = cmd.ExecuteReader();
+            IDataReader reader = null;
             try
             {
+                reader = cmd.ExecuteReader();
                 bool firstRow = true;
                 int numFields = 0;
                 while (reader.Read())
@@ -80,7 +81,10 @@ namespace quariria.udf
             }
             finally
             {
-                reader.Close();
+                if (reader != null)
+                {
+                    reader.Close();
+                }
                 cmd.Connection.Close();
             }
 
