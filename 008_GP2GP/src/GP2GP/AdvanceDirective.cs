@@ -49,12 +49,12 @@ namespace GP2GP
             try
             {
                 // The description is the text of the single act whose code is 288790002; if none
-                // or more than one matches, or a matched act lacks a code or text element, the
-                // exception is swallowed and description stays null.
+                // or more than one matches, or it lacks a text element, the exception is
+                // swallowed and description stays null.
                 description =
                     (
                     from er in xAD.Descendants(ns + "entryRelationship").Descendants(ns + "act")
-                    where er.Element(ns + "code").Attribute("code").Value == "288790002"
+                    where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "288790002"
                     select er.Element(ns + "text").Value.ToString()
                 ).Single<string>();
             }
