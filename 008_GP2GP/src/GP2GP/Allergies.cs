@@ -97,8 +97,8 @@ namespace GP2GP {
 		}
 
 		/// <summary>
-		/// There is one row per allergy, in list order. The substance, reaction and allergyType are
-		/// dereferenced without null checks here, whereas getEntries tolerates nulls for them.
+		/// There is one row per allergy, in list order. A missing substance, reaction or allergyType
+		/// gives an empty cell; getEntries likewise tolerates nulls for them.
 		/// </summary>
 		private XElement getList(XNamespace ns) {
 			var aList = new XElement ( ns + "table",
@@ -116,8 +116,8 @@ namespace GP2GP {
 					from a in _allergies 
 					select (
 						new XElement(ns + "tr",
-							new XElement(ns + "td" , a.substance.value.getTextFromValue()),
-							new XElement(ns + "td" , a.reaction.value.getTextFromValue()),
+							new XElement(ns + "td" , a.substance == null ? null : a.substance.value.getTextFromValue()),
+							new XElement(ns + "td" , a.reaction == null ? null : a.reaction.value.getTextFromValue()),
 							new XElement(ns + "td" , a.allergyType.getTextFromCode()),
 							new XElement(ns + "td" , a.startDate.dateDisplayFormatter(a.endDate)),
 							new XElement(ns + "td" , a.nvp.getText()),

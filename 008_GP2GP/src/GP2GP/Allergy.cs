@@ -47,13 +47,16 @@ namespace GP2GP
         /// </summary>
         public Observation reaction
         {
-            // The getter changes the stored observation and requires _reaction to be assigned.
+            // The getter changes the stored observation and returns null when _reaction is not assigned.
             // When code has neither a code nor original text, it is rebuilt from value. For
             // example, a value with code "X" and display "Rash" gives code X shown as "Rash"; a
             // value with no code but original text "itchy" gives a code whose originalText is
             // "itchy".
             get
             {
+                if (_reaction == null)
+                    return null;
+
                 // code is now either a code or an original text or neither!
                 if ((string.IsNullOrEmpty(_reaction.code.code)) &&
                     (string.IsNullOrEmpty(_reaction.code.originalText)))
@@ -91,6 +94,9 @@ namespace GP2GP
         {
             get
             {
+                if (_substance == null)
+                    return null;
+
                 // This is the same defaulting as reaction: an empty code is filled from value, and
                 // then an empty value is filled from code.
                 if ((string.IsNullOrEmpty(_substance.code.code)) &&
@@ -128,7 +134,7 @@ namespace GP2GP
             {
                 // Reading display goes through both getters, so it also applies their defaulting
                 // to the stored observations.
-                return substance.value.displayName + " (" + reaction.value.displayName + ")";
+                return (substance == null ? "" : substance.value.displayName) + " (" + (reaction == null ? "" : reaction.value.displayName) + ")";
             }
         }
 
