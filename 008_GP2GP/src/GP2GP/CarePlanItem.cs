@@ -146,9 +146,9 @@ namespace GP2GP
                             
                         break;
                     case "288790002":
-                        // Throws if the comment observation has no value element; this is not
-                        // caught.
-                        this.comment = er.Element(ns + "value").Value;
+                        // A comment observation with no value element leaves the comment unset.
+                        try { this.comment = er.Element(ns + "value").Value; }
+                        catch { }
                             break;
                     default:
                         _parsingErrors.Add("Plan: Unknown Attribute Code:" + tempAttribute);
