@@ -108,13 +108,15 @@ namespace GP2GP
         {
             foreach (XElement xentry in xSection.Elements(ns+"entry"))
             {
-                DiagnosticReportsGroup drg = new DiagnosticReportsGroup(xentry.Element(ns+"organizer"));
-                foreach (XElement xcomponent in xentry.Element(ns + "organizer").Elements(ns + "component"))
+                XElement xorganizer = xentry.Element(ns + "organizer");
+                if (xorganizer == null) continue;
+                DiagnosticReportsGroup drg = new DiagnosticReportsGroup(xorganizer);
+                foreach (XElement xcomponent in xorganizer.Elements(ns + "component"))
                 {
                     DiagnosticReport dr = new DiagnosticReport(xcomponent.Element(ns + "observation"), clinicalDocument);
                     drg.AddDiagnosticReport(dr);
-                    // An entry without an organizer, or a component without an observation,
-                    // reaches the constructors with null.
+                    // An entry without an organizer is skipped; a component without an
+                    // observation reaches the constructor with null.
                     _errors.AddRange(dr.errors);
                 }
                 _diagnosticReportsGroup.Add(drg);
