@@ -256,7 +256,7 @@ namespace Example
             problem.code = new Code("195967001", "2.16.840.1.113883.6.96", "Asthma");
             doc.problems.AddProblem(problem);
 
-            var drug = new Drug { code = new Code("frus", "2.16.840.1.113883.2.18.6", "Frusemide 40 mg"), instructions = "Take 1 tab daily", doseQuantity = 1, freq = 1, status = DrugStatus.current, startDate = "20200101" };
+            var drug = new Drug { code = new Code("frus", "2.16.840.1.113883.2.18.6", "Frusemide 40 mg"), instructions = "Take 1 tab daily", doseQuantity = 1, freq = 24, status = DrugStatus.current, startDate = "20200101" };
             doc.drugs.AddDrug(drug);
 
             var letter = Path.ChangeExtension(Path.GetFullPath(fileName), ".letter.xml");

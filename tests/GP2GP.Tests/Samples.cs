@@ -36,7 +36,7 @@ namespace GP2GP.Tests
             allergy.reaction = new Observation { value = new Value { originalText = "Rash" } };
             doc.allergies.AddAllergy(allergy);
             doc.problems.AddProblem(new Problem { code = new Code("195967001", "2.16.840.1.113883.6.96", "Asthma"), startDate = "20150301" });
-            doc.drugs.AddDrug(new Drug { code = new Code("frus", "2.16.840.1.113883.2.18.6", "Frusemide 40 mg"), instructions = "Take 1 tab daily", doseQuantity = 1, freq = 1, status = DrugStatus.current, startDate = "20200101" });
+            doc.drugs.AddDrug(new Drug { code = new Code("frus", "2.16.840.1.113883.2.18.6", "Frusemide 40 mg"), instructions = "Take 1 tab daily", doseQuantity = 1, freq = 24, status = DrugStatus.current, startDate = "20200101" });
             return doc;
         }
 

@@ -361,7 +361,7 @@ namespace GP2GP
 
         /// <summary>
         /// Reads as hours, for example dose 2 and freq 4 give "2 every 4 hours". The rendered
-        /// PIVL_TS period carries the unit "d".
+        /// PIVL_TS period carries the unit "h".
         /// </summary>
         internal string doseQuantityFrequencyText {
             get {
@@ -482,18 +482,18 @@ namespace GP2GP
             } catch {
                 _parsingErrors.Add("Unable to read the drug code");
             }
-            List<XElement> entryRel = (from er in drug.Descendants(ns + "entryRelationship") select er).ToList();
+            List<XElement> entryRel = (from er in drug.Elements(ns + "entryRelationship") select er).ToList();
             foreach (XElement er in entryRel) {
                 // Only ids whose root matches this encounter OID are collected. Descendants is
                 // used, so nested entryRelationships contribute as well.
-                IEnumerable<XElement> iD = er.Descendants(ns + "id").Where(id => id.Attribute("root").Value == "2.16.840.1.113883.2.18.32");
+                IEnumerable<XElement> iD = er.Descendants(ns + "id").Where(id => (string)id.Attribute("root") == "2.16.840.1.113883.2.18.32");
                 foreach (XElement iDel in iD) {
                     encounterIds.Add(new II(iDel));
                 }
             }
             try {
                 // Single() means that zero mixture acts, or more than one, leave mixture unset.
-                XElement mix = drug.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(mx => mx.Element(ns + "code").Attribute("code").Value == "272163001").Single();  // Mixture
+                XElement mix = drug.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(mx => mx.Element(ns + "code") != null && (string)mx.Element(ns + "code").Attribute("code") == "272163001").Single();  // Mixture
                 mixture = mix.Element(ns + "text").Value.ToString();
             } catch { }
 
@@ -537,9 +537,12 @@ namespace GP2GP
                 string valName = valEl.Name.LocalName.ToLower();
                 switch (valName) {
                     case "substanceadministration":
-                        // A nested substanceAdministration is parsed recursively as the earlier
-                        // version of this drug. If there are several, the last one wins.
-                        oldDrug = new Drug(valEl, clinicalDocument);
+                        // A nested substanceAdministration under an RSON entryRelationship is
+                        // parsed recursively as the earlier version of this drug. If there are
+                        // several, the last one wins.
+                        if ((string)xDrug.Attribute("typeCode") == "RSON") {
+                            oldDrug = new Drug(valEl, clinicalDocument);
+                        }
                         break;
                 }
             }
@@ -586,7 +589,7 @@ namespace GP2GP
                             getTemplateElement(this.getEntryTemplate()),
                             getId(id),
                             new XElement(ns + "text", instructions),
-                            new XElement(ns + "effectiveTime", new XAttribute(xsi + "type", "PIVL_TS"), new XElement(ns + "period", new XAttribute("value", freq), new XAttribute("unit", "d"))),
+                            new XElement(ns + "effectiveTime", new XAttribute(xsi + "type", "PIVL_TS"), new XElement(ns + "period", new XAttribute("value", freq), new XAttribute("unit", "h"))),
                             getEffectiveDrugTime(startDate, endDate),
                             getRepeats(),
                             routeCode.Render("routeCode"),
@@ -596,7 +599,7 @@ namespace GP2GP
                                 new XElement(ns + "manufacturedProduct",
                                     new XElement(ns + "manufacturedLabeledDrug",
                                         code.Render(""))))
-                              , renderSupply(), renderMixture(),
+                              , renderSupply(), renderMixture(), renderDrugComponents(),
                                     getOldDrug(this.oldDrug),
                                    getStatus(),
                                    getLongTermIndicator(),
@@ -670,6 +673,9 @@ namespace GP2GP
                     break;
 
                 default:
+                    _drugStatus.codedValue.code = null;
+                    _drugStatus.codedValue.codeSystem = null;
+                    _drugStatus.codedValue.displayName = null;
                     _drugStatus.codedValue.originalText = status.ToString();
                     break;
             }
