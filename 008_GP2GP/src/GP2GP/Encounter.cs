@@ -432,14 +432,15 @@ namespace GP2GP
 
         private XElement getPolicy()
         {
-            // Reads the field rather than the property, so a policy known only by number and never
-            // resolved is not rendered.
-            if (_policy == null) return null;
+            // Reads the field rather than the property; a policy known only by number is rendered
+            // from that number without resolving it.
+            if (_policy == null && String.IsNullOrEmpty(_policyNumber)) return null;
+            string policyNumber = _policy != null ? _policy.policyNumber : _policyNumber;
             XElement xLocation = new XElement(ns + "participant",
                                         new XAttribute("typeCode", "COV"),
                                             new XElement(ns + "participantRole",
                                                 new XElement(ns + "id",
-                                                    new XAttribute("root", _policy.policyNumber)),
+                                                    new XAttribute("root", policyNumber)),
                                                 new XElement(ns + "code",
                                                     new XAttribute("nullFlavor", "NA"))));
 
