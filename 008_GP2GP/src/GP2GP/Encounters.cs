@@ -153,15 +153,22 @@ namespace GP2GP
                 {
                     // Each encounter receives the full notes dictionary so it can resolve its note
                     // references by ID.
-                    XElement xenc = xe.Element(ns + "encounter");
-                    var encounter = new Encounter(xenc, _notes, clinicalDocument);
-                    _encounters.Add(encounter);
+                    try
+                    {
+                        XElement xenc = xe.Element(ns + "encounter");
+                        var encounter = new Encounter(xenc, _notes, clinicalDocument);
+                        _encounters.Add(encounter);
+                    }
+                    catch (Exception ex)
+                    {
+                        _parsingErrors.Add("Encounter Parsing error:" + ex.Message);
+                    }
                 }
                 }
             catch (Exception e)
             {
-                // Any failure ends the parse, and encounters added before it are kept; the message
-                // is shown by Validate.
+                // A failure outside a single encounter ends the parse, and encounters added before it
+                // are kept; the message is shown by Validate.
                 _parsingErrors.Add("Encounter Parsing error:" + e.Message);
             }
             }
