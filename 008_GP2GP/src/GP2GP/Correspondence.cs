@@ -111,7 +111,7 @@ namespace GP2GP {
 			var consultationAttach = new List<ExternalDocument>();
 			// get list of consultations
 			consultationAttach = (from attach in externalDocs
-			                      where attach.id.root == attach.relatedEntryID.root
+			                      where attach.relatedEntryID != null && attach.id.root == attach.relatedEntryID.root
 			                      select attach).ToList();
 			if (consultationAttach.Count >0) {
 				table = new XElement(ns + "table",

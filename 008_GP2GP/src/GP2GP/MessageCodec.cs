@@ -738,7 +738,7 @@ namespace GP2GP
                 {
                     foreach (ExternalDocument externalDocument in clinicalDocument.correspondence.externalDocuments)
                     {
-                        if (externalDocument.relatedEntryID.root == mimeEntity.ContentID
+                        if ((externalDocument.relatedEntryID != null && externalDocument.relatedEntryID.root == mimeEntity.ContentID)
                            || externalDocument.id.root == mimeEntity.ContentID)
                             externalDocument.contents = mimeEntity.Data;
                     }
