@@ -97,12 +97,11 @@ namespace GP2GP
             #region search for nested history item to set code
             try
             {
-                // If several nested items match, the last one sets the code; a matching element
-                // without a code attribute throws and stops the search.
+                // If several nested items match, the last one sets the code.
                 IEnumerable<XElement> entryRelationships = obs.Descendants(ns + "entryRelationship").Descendants<XElement>(ns + "observation");
                 var historyItems = from ob
                                    in entryRelationships
-                                   where (ob.Element(ns + "code").Attribute("code").Value == SOCIAL_HISTORY_ITEM_CODE)
+                                   where (ob.Element(ns + "code") != null && (string)ob.Element(ns + "code").Attribute("code") == SOCIAL_HISTORY_ITEM_CODE)
                                    select ob;
                 foreach (XElement historyItem in historyItems)
                 {
@@ -122,7 +121,7 @@ namespace GP2GP
 
                 var historyItems = from ob
                                    in entryRelationships
-                                   where (ob.Element(ns + "code").Attribute("code").Value == "288790002")
+                                   where (ob.Element(ns + "code") != null && (string)ob.Element(ns + "code").Attribute("code") == "288790002")
                                    select ob;
 
                 foreach (XElement historyItem in historyItems)
@@ -226,8 +225,7 @@ namespace GP2GP
             LMC = new Performer();
             LMC.name = "No LMC";
             LMC.id = new II();
-            // MinValue stands for no date; Render still writes it as 00010101, since the text is
-            // never empty.
+            // MinValue stands for no date; Render leaves such a date out.
             delivery = DateTime.MinValue;
             EDD = DateTime.MinValue;
             LMP = string.Empty;
@@ -266,7 +264,8 @@ namespace GP2GP
                 switch (erCode)
                 {
                     case LMP_CODE:
-                        LMP = er.Element(ns + "value").Value;
+                        try { LMP = er.Element(ns + "value").Value; }
+                        catch { }
                         break;
                     case EDD_CODE:
                         // A bad EDD keeps MinValue, but a bad gravida or parity below is not
@@ -289,7 +288,8 @@ namespace GP2GP
                         }
                         break;
                     case "288790002":
-                        comment = er.Element(ns + "value").Value;
+                        try { comment = er.Element(ns + "value").Value; }
+                        catch { }
                         break;
                     default:
                         _parsingErrors.Add("Pregnancy: Unknown Attribute Code:" + erCode);
@@ -324,10 +324,10 @@ namespace GP2GP
                     renderER(GRAVIDA_CODE, gravida.ToString(), "Gravida"),
                     renderER(PARITY_CODE, parity.ToString(), "Para"),
                     renderER(LMP_CODE, LMP, "LMP"),
-                    renderER(EDD_CODE, EDD.ToString("yyyyMMdd"), "EDD"),
+                    renderER(EDD_CODE, EDD == DateTime.MinValue ? null : EDD.ToString("yyyyMMdd"), "EDD"),
                     renderER("288790002", comment, "Comment"),
                     renderLMC(LMC),
-                    renderER(DELIVERY_CODE, delivery.ToString("yyyyMMdd"), "Delivery Date"),
+                    renderER(DELIVERY_CODE, delivery == DateTime.MinValue ? null : delivery.ToString("yyyyMMdd"), "Delivery Date"),
                     commonRendering().Select(s => s)
                 )
             );
@@ -338,8 +338,8 @@ namespace GP2GP
         private XElement renderER(string icode, string erValue, string display)
         {
             XElement ret = null;
-            // A null or empty value leaves the whole entryRelationship out; LMP and comment are
-            // the ones that can be omitted.
+            // A null or empty value leaves the whole entryRelationship out; LMP, comment and unset
+            // dates are the ones that can be omitted.
             if (!String.IsNullOrEmpty(erValue))
             {
                 ret = new XElement(ns + "entryRelationship",
