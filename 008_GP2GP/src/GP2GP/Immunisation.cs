@@ -143,7 +143,7 @@ namespace GP2GP
                     .Descendants(ns + "act")
                     .Descendants(ns + "entryRelationship")
                     .Descendants(ns + "act")
-                    .Where(stat => stat.Parent.Parent.Element(ns + "code").Attribute("code").Value == "STATUS")
+                    .Where(stat => stat.Parent.Parent.Element(ns + "code") != null && (string)stat.Parent.Parent.Element(ns + "code").Attribute("code") == "STATUS")
                     .Select(stat => stat.Element(ns + "code")).Single();
                 status = new Utility.Code(status1);
             }
@@ -159,7 +159,7 @@ namespace GP2GP
                     .Descendants(ns + "act")
                     .Descendants(ns + "entryRelationship")
                     .Descendants(ns + "act")
-                    .Where(ind => ind.Parent.Parent.Element(ns + "code").Attribute("code").Value == "IND")
+                    .Where(ind => ind.Parent.Parent.Element(ns + "code") != null && (string)ind.Parent.Parent.Element(ns + "code").Attribute("code") == "IND")
                     .Select(ind => ind.Element(ns + "code")).Single();
                 indication = new Utility.Code(indication1);
             }
@@ -282,7 +282,7 @@ namespace GP2GP
         private XElement getBatch()
         {
             XElement batchRelationship = null;
-            if (status != null)
+            if (batch != null)
             {
                 // The expiry date goes in as the high bound of effectiveTime with an empty low
                 // bound; the parser reads it back from the value attribute.
@@ -305,7 +305,7 @@ namespace GP2GP
         private XElement getDiluent()
         {
             XElement diluentRelationship = null;
-            if (status != null)
+            if (diluent != null)
             {
                 diluentRelationship = new XElement(ns + "entryRelationship", new XAttribute("typeCode", "COMP"),
                     new XElement(ns + "act",
