@@ -14,7 +14,9 @@ namespace GP2GP.Tests
         [Fact]
         public void BuiltRecordRendersHeaderAndSections()
         {
-            var root = Samples.Record().Render().Root;
+            var doc = Samples.Record();
+            doc.drugs.drugs.Single().freq = 4;
+            var root = doc.Render().Root;
 
             Assert.Equal(Hl7 + "ClinicalDocument", root.Name);
             Assert.Equal("ZZZ0016", root.Descendants(Hl7 + "patientRole").Elements(Hl7 + "id").Single().Attribute("extension").Value);
@@ -22,6 +24,9 @@ namespace GP2GP.Tests
             Assert.Contains(Constants.SEC_CODE_ALLERGY, codes);
             Assert.Contains(Constants.SEC_CODE_PROBLEM, codes);
             Assert.Contains(Constants.SEC_CODE_REGMED, codes);
+            var period = root.Descendants(Hl7 + "period").Single();
+            Assert.Equal("4", period.Attribute("value").Value);
+            Assert.Equal("h", period.Attribute("unit").Value);
         }
 
         [Fact]
@@ -75,6 +80,11 @@ namespace GP2GP.Tests
             Assert.Contains("RecordTarget:NHI (Id)cannot be empty", doc.allErrors);
             Assert.Contains("Gender must be 'M', 'F' or 'UN'", doc.allErrors);
             Assert.Contains("Header:There was no 'custodian' tag", doc.allErrors);
+
+            var noNhi = new RecordTarget { name = new Name { fname = "Jane", lname = "Doe" }, gender = "F" };
+            noNhi.Validate();
+            Assert.Contains("RecordTarget:NHI (Id)cannot be empty", noNhi.errors);
+            Assert.NotEqual(Constants.NHI, noNhi.Render().Descendants(Hl7 + "id").First().Attribute("extension").Value);
         }
 
         [Fact]

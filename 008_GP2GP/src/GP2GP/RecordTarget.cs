@@ -19,10 +19,10 @@ namespace GP2GP
       // private attributes
       private List<II> _ids = new List<II>();
       /// <summary>
-      /// The OID is placed in extension, not root, and becomes the default NHI value until parsing
+      /// The OID is placed in root, and the NHI value stays empty until parsing
       /// or the nhi setter replaces it.
       /// </summary>
-      private II _nhi = new II() { extension = "2.16.840.1.113883.2.18.2" };
+      private II _nhi = new II() { root = "2.16.840.1.113883.2.18.2", extension = "" };
       private List<Tel> _telecoms = new List<Tel>();
       private List<Address> _addresses = new List<Address>();
       private List<Code> _ethnicities = new List<Code>();
@@ -143,11 +143,11 @@ namespace GP2GP
       public void addId(II id)
       {
          // Check that they havent used an invalid OID.
-         if (id.extension == "2.16.840.1.113883.2.18.2")
+         if (id.root == "2.16.840.1.113883.2.18.2")
          {
             throw new Exception("You cannot add an id for the NHI in this function - use the NHI");
          }
-         if (id.extension == "2.16.840.1.113883.2.18.31")
+         if (id.root == "2.16.840.1.113883.2.18.31")
          {
             throw new Exception("You cannot add an id for the Folder Number in this function - use the Folder Number");
          }
