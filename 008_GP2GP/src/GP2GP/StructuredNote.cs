@@ -62,10 +62,10 @@ namespace GP2GP
 
 		public XElement Render(string Id)
 		{
-			// Only the style and label of each item are written; the text part is not rendered.
+			// Each item is written as its styled label and a space, followed by its text.
 			XElement block = new XElement(ns + "content", new XAttribute("ID", Id),
 				 from e in _contents
-				 select new XElement(ns + "content", new XAttribute("styleCode", e.code), e.displayName));
+				 select new object[] { new XElement(ns + "content", new XAttribute("styleCode", e.code), e.displayName + " "), e.text });
 
 			return block;
 		}
