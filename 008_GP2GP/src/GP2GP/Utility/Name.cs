@@ -21,7 +21,7 @@ namespace GP2GP.Utility
       lname = String.Empty;
     }
 
-    public Name(XElement x) {
+    public Name(XElement x) : this() {
       XNamespace ns = "urn:hl7-org:v3";
 
       // Descendants searches every depth, so all given elements under x are joined with single
