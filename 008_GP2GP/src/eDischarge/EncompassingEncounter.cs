@@ -112,8 +112,9 @@ namespace eDischarge
         /// </summary>
         public EncompassingEncounter(XElement xComponentOf)
         {
-            // With a null element SetUp is never run, so every property stays null and Validate
-            // would throw on clinicianResponsible.
+            // Defaults are set first, so a null element still leaves every property usable by
+            // Validate and Render.
+            SetUp();
             if (xComponentOf != null)
             {
                 // If componentOf has no encompassingEncounter child, the first read in the try
