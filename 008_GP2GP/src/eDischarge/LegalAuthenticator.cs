@@ -118,6 +118,10 @@ namespace eDischarge
                     _parsingErrors.Add("Legal Authenticator: Unspecified Parsing error");
                 }
             }//If Null
+            else
+            {
+                SetUp();
+            }
 
         }//Method
 
