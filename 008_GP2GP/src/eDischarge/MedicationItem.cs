@@ -130,9 +130,12 @@ namespace eDischarge
             try
             {
                 description = string.Empty;
-                // Runs outside the inner try blocks, so a missing text element lands in the outer
-                // catch and skips all later parsing.
-                instructions = xDrug.Element(ns + "text").Value;
+                // A missing text element keeps the default instructions.
+                try
+                {
+                    instructions = xDrug.Element(ns + "text").Value;
+                }
+                catch { }
                 try
                 {
                     XElement codeNode = xDrug.Element(ns + "consumable").Element(ns + "manufacturedProduct").Element(ns + "manufacturedMaterial").Element(ns + "code");
