@@ -69,11 +69,12 @@ namespace eDischarge
         }
 
         /// <summary>
-        /// A null element leaves every field unset, including the default id and empty lists, so
-        /// later Render or Validate calls would fail on null members.
+        /// A null element leaves the defaults in place, including the default id and empty lists.
         /// </summary>
         public OrganisationParticipant(XElement xParticipant)
         {
+
+            SetUp();
 
             if (xParticipant != null)
             {
