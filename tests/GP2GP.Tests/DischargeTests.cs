@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using eDischarge;
 using Xunit;
 
@@ -35,6 +36,22 @@ namespace GP2GP.Tests
 
             Assert.Contains("Legal Authenticator: Organisation Name missing.", doc.allErrors);
             Assert.Contains("Encompassing Encounter: Discharge Date missing.", doc.allErrors);
+        }
+
+        [Fact]
+        public void ProblemKeepsTheStatusOfItsStatusObservation()
+        {
+            XNamespace ns = "urn:hl7-org:v3";
+            var observation = new XElement(ns + "observation",
+                new XElement(ns + "code", new XAttribute("code", "195967001"), new XAttribute("codeSystem", "2.16.840.1.113883.6.96"), new XAttribute("displayName", "Asthma")),
+                new XElement(ns + "entryRelationship", new XAttribute("typeCode", "REFR"),
+                    new XElement(ns + "observation", new XElement(ns + "code", new XAttribute("code", "26349005")), new XElement(ns + "value", new XAttribute("code", "90734009")))));
+            var doc = Samples.Discharge();
+            doc.problemList.AddItem(new ProblemListItem(observation));
+
+            var status = doc.Render().Descendants(ns + "entryRelationship").Elements(ns + "observation")
+                .Single(o => (string)o.Element(ns + "code").Attribute("code") == "26349005").Element(ns + "value");
+            Assert.Equal("90734009", (string)status.Attribute("code"));
         }
 
         [Fact]

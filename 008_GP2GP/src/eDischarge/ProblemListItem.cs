@@ -52,14 +52,21 @@ namespace eDischarge
         }
 
         /// <summary>
-        /// Maps the entry's own code to a status, which means a status code read into code by
-        /// commonParsing is inverted here. Any other code, including "55561003", gives Active.
+        /// Maps the value code of the nested status observation to a status. Any other code,
+        /// including "55561003", gives Active.
         /// </summary>
         private void Parse(XElement xObservation)
         {
             try
             {
-                switch (code.code)
+                string statusCode = null;
+                XElement xStatus = xObservation.Elements(ns + "entryRelationship").Elements(ns + "observation")
+                    .FirstOrDefault(o => o.Elements(ns + "code").Any(c => (string)c.Attribute("code") == "26349005"));
+                if (xStatus != null && xStatus.Element(ns + "value") != null)
+                {
+                    statusCode = (string)xStatus.Element(ns + "value").Attribute("code");
+                }
+                switch (statusCode)
                 {
                     case "90734009":
                         {
