@@ -109,8 +109,9 @@ namespace eDischarge
         /// </summary>
         public ProviderParticipant(XElement xParticipant)
         {
-            // With a null element SetUp is never run, so id, name, typeCode and both lists stay
-            // null.
+            // With a null element only SetUp is run, so id, name, typeCode and both lists keep
+            // their default values.
+            SetUp();
             if (xParticipant != null)
             {
                 _XmlParticipant = xParticipant;

@@ -181,19 +181,16 @@ namespace ePrescribing
         }
 
         /// <summary>
-        /// A null element leaves every field unset, including the lists, so Validate and Render
-        /// would throw on such an instance.
+        /// Defaults are set first, so a null element keeps them all, including the empty lists,
+        /// and any field not reached before a parsing exception keeps its NA null flavour.
         /// </summary>
         public AssignedPerformer(XElement xPerformer)
         {            
+            SetUp();
             if (xPerformer != null)
             {
                 // Kept so callers can reach the source XML even if parsing fails part way.
                 this._XmlAssignedEntity = xPerformer;
-                
-                // Defaults come first so any field not reached before an exception keeps its NA
-                // null flavour.
-                SetUp();
                 
                 try
                 {

@@ -74,10 +74,10 @@ namespace ePrescribing
         /// <param name="xAuthor">The xml element containing the author data</param>
         public AuthoringPerson(XElement xAuthor)
         {
+            SetUp();
             if (xAuthor != null)
             {
                 _XmlAuthor = xAuthor;
-                SetUp();
                 try
                 {
                     // Each step can throw if an element is missing; the catch keeps the defaults
