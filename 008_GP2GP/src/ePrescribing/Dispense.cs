@@ -3,6 +3,7 @@ using GP2GP.Utility;
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -246,14 +247,13 @@ namespace ePrescribing
         }
 
         /// <summary>
-        /// If the element is null, SetUp is skipped, so every reference property stays null and
-        /// Validate or Render will then throw.
+        /// If the element is null, only SetUp is run, so every property keeps its default.
         /// </summary>
         public Dispense(XElement xDispense)
         {
+            SetUp();
             if (xDispense != null)
             {
-                SetUp();
                 Parse(xDispense);
             }
         }
@@ -302,9 +302,9 @@ namespace ePrescribing
                 // Both dates come from one effectiveTime element, read as its low and high bounds.
                 // Render writes them back in the same order.
                 this.pickupDate = getHighDateAsDate(xDispense.Element(ns + "effectiveTime"));
-                // float.Parse uses the current culture, so a decimal point may be read differently
-                // on a machine using a comma separator.
-                this.supply.quantity = float.Parse(xDispense.Element(ns + "quantity").Attribute("value").Value);
+                // float.Parse uses the invariant culture, so the quantity reads back in the same
+                // format that Render writes.
+                this.supply.quantity = float.Parse(xDispense.Element(ns + "quantity").Attribute("value").Value, CultureInfo.InvariantCulture);
                 this.supply.unit = xDispense.Element(ns + "quantity").Attribute("unit").Value;
                 this.supplyNumber = int.Parse(xDispense.Element(ns + "repeatNumber").Attribute("value").Value);
                 try

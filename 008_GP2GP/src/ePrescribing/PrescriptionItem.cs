@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using GP2GP;
@@ -420,7 +421,7 @@ namespace ePrescribing
                 // The first effectiveTime element is read as the prescription date.
                 // renderSingleItem writes the plain date element before the PIVL_TS element, so
                 // the two read back correctly only while that order is kept.
-                doseQuantity = double.Parse(xPrescripItem.Element(ns + "doseQuantity").Attribute("value").Value);
+                doseQuantity = double.Parse(xPrescripItem.Element(ns + "doseQuantity").Attribute("value").Value, CultureInfo.InvariantCulture);
                 administrationUnit = new Code(xPrescripItem.Element(ns + "administrationUnitCode"));
                 try
                 {
@@ -473,7 +474,7 @@ namespace ePrescribing
                     // supply (request)
                     var xSupply = xPrescripItem.Descendants(ns + "entryRelationship").Descendants(ns + "supply").Where(supp => supp.Attribute("moodCode").safeValue() == MOOD_CODE_REQUEST).Single();
                     supply.unit = xSupply.Element(ns + "quantity").Attribute("unit").Value.ToString();
-                    supply.quantity = float.Parse(xSupply.Element(ns + "quantity").Attribute("value").Value.ToString());
+                    supply.quantity = float.Parse(xSupply.Element(ns + "quantity").Attribute("value").Value.ToString(), CultureInfo.InvariantCulture);
                 }
                 catch (Exception e)
                 {
