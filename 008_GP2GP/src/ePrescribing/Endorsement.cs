@@ -194,8 +194,8 @@ namespace ePrescribing
             typeCode = string.Empty;
             // 3.10; 3.11; 3.12
             type = string.Empty;
-            // DateTime.MinValue marks "no expiry"; getDisplayText omits the date for it, though
-            // Render still writes it.
+            // DateTime.MinValue marks "no expiry"; getDisplayText and Render both omit the date for
+            // it.
             expiryDate = DateTime.MinValue;
             identifier = string.Empty;
             source = EndorsementSource.PrescriptionItem;
@@ -345,7 +345,7 @@ namespace ePrescribing
                     id.Render(),
                     typeCode.Render(),
                     new XElement(ns + "text", identifier),
-                    new XElement(ns + "effectiveTime", new XAttribute("value", expiryDate.ToString("yyyyMMddHHmmss")))
+                    expiryDate > DateTime.MinValue ? new XElement(ns + "effectiveTime", new XAttribute("value", expiryDate.ToString("yyyyMMddHHmmss"))) : null
                     )
                 );
 
