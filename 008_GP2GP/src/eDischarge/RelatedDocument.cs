@@ -55,9 +55,11 @@ namespace eDischarge
             if (xRelatedDocument != null)
             {
                 _XmlRelatedDocument = xRelatedDocument;
-                // SetUp runs first so any field the try block fails to reach keeps a generated
-                // default. The fields assigned before a failure keep their parsed values.
-                SetUp();
+                // Only the type code and an empty set id are set before parsing; any other field
+                // the try block fails to reach stays null or 0 rather than a made-up value. The
+                // fields assigned before a failure keep their parsed values.
+                typeCode = TYPE_CODE;
+                parentDocumentSetId = string.Empty;
 
                 try
                 {

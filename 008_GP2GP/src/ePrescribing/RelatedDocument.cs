@@ -38,9 +38,9 @@ namespace ePrescribing
             if (xRelatedDocument != null)
             {
                 _XmlRelatedDocument = xRelatedDocument;
-                // Defaults are set before parsing so that any field not reached after an exception
-                // keeps its generated value rather than null.
-                SetUp();
+                // Only the type code default is set before parsing; any id not reached after an
+                // exception stays null and the version number stays 0.
+                typeCode = TYPE_CODE;
                 try
                 {
                     // Any missing element or attribute, or a non-numeric versionNumber, throws
