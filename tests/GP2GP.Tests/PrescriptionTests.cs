@@ -46,7 +46,10 @@ namespace GP2GP.Tests
         [Fact]
         public void NzepsMessageIsEncryptedAndOpensWithTheRightKeyOnly()
         {
-            var sender = new SimplMessageCodec { prescriptionDocument = Samples.Prescription(), encryptionKey = Key, schemaLocation = Samples.SchemaFolder };
+            var doc = Samples.Prescription();
+            doc.patient.name.lastName = "T\u0101ne";
+            doc.consolidatedSCID.AddRange(new[] { "SCID-A", "SCID-B" });
+            var sender = new SimplMessageCodec { prescriptionDocument = doc, encryptionKey = Key, schemaLocation = Samples.SchemaFolder };
             sender.CreateOutgoingMessage();
             var message = sender.messages.Single();
             Assert.DoesNotContain("Amoxicillin", message);
@@ -56,6 +59,8 @@ namespace GP2GP.Tests
             receiver.ConsumeIncomingMessage();
             Assert.Equal("1A2B3C4D5E6F7G8H", receiver.prescriptionDocument.SCID);
             Assert.Equal("Amoxicillin 500 mg capsule", receiver.prescriptionDocument.prescription.items.Single().code.displayName);
+            Assert.Equal("T\u0101ne", receiver.prescriptionDocument.patient.name.lastName);
+            Assert.Equal(new[] { "SCID-A", "SCID-B" }, receiver.prescriptionDocument.consolidatedSCID);
 
             var wrongKey = new SimplMessageCodec { encryptionKey = "fedcba9876543210" };
             wrongKey.AddMessage(message);

@@ -747,7 +747,7 @@ namespace ePrescribing
 					new XElement(xmlns_hie + "IsExtemp", disp.isExtemporaneous == true ? "true" : "false"),
 					new XElement(xmlns_hie + "ExtemporaneousDescription", disp.extemporaneousDescription),
 					HIE_RenderDateElement("PickedUpDate", disp.pickupDate),
-					new XElement(xmlns_hie + "DispensedEndorsements", from endorse in item.endorsements select HIE_Endorsement_Builder(endorse))
+					new XElement(xmlns_hie + "DispensedEndorsements", from endorse in disp.endorsements select HIE_Endorsement_Builder(endorse))
 				);
 			}
 			return unit;
@@ -1767,7 +1767,7 @@ namespace ePrescribing
 			//consolidatedSCID
 			try
 			{
-				IEnumerable<XElement> q1 = from xsc in xSimplMessage.Element(MESSAGE_TAG_NZEPS).Element("WFScript").Descendants("consolidatedSCIDS")
+				IEnumerable<XElement> q1 = from xsc in xSimplMessage.Element(MESSAGE_TAG_NZEPS).Element("WFScript").Descendants("consolidatedSCIDS").Elements("SCID")
 										   select xsc;
 				foreach (var xcsc in q1)
 				{
@@ -1802,8 +1802,8 @@ namespace ePrescribing
 		#region Raw Encryption/Decryption
 		private static string EncryptDataAES(string cdaText, byte[] desKey, byte[] desIV)
 		{
-			// Use ASCII encoding to transform the plainText into a Byte array.
-			byte[] plainTextBytes = System.Text.Encoding.ASCII.GetBytes(cdaText);
+			// Use UTF8 encoding to transform the plainText into a Byte array.
+			byte[] plainTextBytes = System.Text.Encoding.UTF8.GetBytes(cdaText);
 			var memStreamMessageText = new MemoryStream(plainTextBytes);
 			// Create a MemoryStream that is going to accept the
 			// encrypted bytes 
@@ -1863,7 +1863,7 @@ namespace ePrescribing
 
 			//Return the decrypted buffer
 			byte[] decryptedByteData = memStreamDecryptedData.ToArray();
-			string retVal = Encoding.ASCII.GetString(decryptedByteData);
+			string retVal = Encoding.UTF8.GetString(decryptedByteData);
 			//close off the streams
 			decryptStreamOut.Close();
 			memStreamDecryptedData.Close();
