@@ -27,24 +27,24 @@ namespace GP2GP
 
         private List<DrugComponent> _componentDrugs = new List<DrugComponent>();
 
-        private double mg;
-        private List<GP2GP.Utility.II> mh;
-        private string mi;
-        private GP2GP.Utility.Code mj;
-        private string mk;
+        private double _doseQuantity;
+        private List<GP2GP.Utility.II> _encounterIds;
+        private string _encounterLinks;
+        private GP2GP.Utility.Code _routeCode;
+        private string _mixture;
         /// <summary>
         /// Status travels as its own Extra under this code and code system. The parser reads it
         /// back into the status enum instead of adding it to _extras, so it is never written twice.
         /// </summary>
         internal Extra _drugStatus = new Extra() { code = new GP2GP.Utility.Code { code = "DRUG_STATUS", codeSystem = "2.16.840.1.113883.2.18.22" } };
-        private string ml;
-        private int mm;
-        private Supply mn;
-        private GP2GP.Utility.Code mo;
-        private Drug mp;
-        private DrugStatus mq;
-        private XElement mr;
-        private int ms;
+        private string _instructions;
+        private int _freq;
+        private Supply _supply;
+        private GP2GP.Utility.Code _administrationUnit;
+        private Drug _oldDrug;
+        private DrugStatus _status;
+        private XElement _XmlDrug;
+        private int _repeats;
 
         /// <summary>
         /// Gets the name of the drug. This comes from the code object.
@@ -66,10 +66,10 @@ namespace GP2GP
         /// <value>A double which represents the dose size.</value>
         public double doseQuantity {
             get {
-                return mg;
+                return _doseQuantity;
             }
             set {
-                mg = value;
+                _doseQuantity = value;
             }
         }
 
@@ -81,19 +81,19 @@ namespace GP2GP
         /// and an optional string holding a local identifier.</value>
         public List<GP2GP.Utility.II> encounterIds {
             get {
-                return mh;
+                return _encounterIds;
             }
             set {
-                mh = value;
+                _encounterIds = value;
             }
         }
 
         internal string encounterLinks {
             get {
-                return mi;
+                return _encounterLinks;
             }
             set {
-                mi = value;
+                _encounterLinks = value;
             }
         }
 
@@ -103,10 +103,10 @@ namespace GP2GP
         /// <value>A GP2GP.Utility.Code object containing the route code.</value>
         public GP2GP.Utility.Code routeCode {
             get {
-                return mj;
+                return _routeCode;
             }
             set {
-                mj = value;
+                _routeCode = value;
             }
         }
 
@@ -114,11 +114,11 @@ namespace GP2GP
         {
             get
             {
-                return mk;
+                return _mixture;
             }
             set
             {
-                mk = value;
+                _mixture = value;
             }
         }
 
@@ -231,10 +231,10 @@ namespace GP2GP
         /// <value>A string with administration instructions (eg Before Breakfast)</value>
         public string instructions {
             get {
-                return ml;
+                return _instructions;
             }
             set {
-                ml = value;
+                _instructions = value;
             }
         }
 
@@ -245,10 +245,10 @@ namespace GP2GP
         /// should take a tablet. (eg, 4  = every 4 hours)</value>
         public int freq {
             get {
-                return mm;
+                return _freq;
             }
             set {
-                mm = value;
+                _freq = value;
             }
         }
 
@@ -258,10 +258,10 @@ namespace GP2GP
         /// <value>A Supply object. This holds an amount, and a unit of measurement.</value>
         public Supply supply {
             get {
-                return mn;
+                return _supply;
             }
             set {
-                mn = value;
+                _supply = value;
             }
         }
 
@@ -272,19 +272,19 @@ namespace GP2GP
         /// the code and text of something like a dessert spoon.</value>
         public GP2GP.Utility.Code administrationUnit {
             get {
-                return mo;
+                return _administrationUnit;
             }
             set {
-                mo = value;
+                _administrationUnit = value;
             }
         }
 
         internal Drug oldDrug {
             get {
-                return mp;
+                return _oldDrug;
             }
             set {
-                mp = value;
+                _oldDrug = value;
             }
         }
 
@@ -325,10 +325,10 @@ namespace GP2GP
         /// <value>A DrugStatus enum for the current status.</value>
         public DrugStatus status {
             get {
-                return mq;
+                return _status;
             }
             set {
-                mq = value;
+                _status = value;
             }
         }
 
@@ -338,10 +338,10 @@ namespace GP2GP
         /// <value>An XElement holding the XML for the raw drug.</value>
         public XElement XmlDrug {
             get {
-                return mr;
+                return _XmlDrug;
             }
             set {
-                mr = value;
+                _XmlDrug = value;
             }
         }
 
@@ -352,10 +352,10 @@ namespace GP2GP
         /// that the prescription could be used three times in all, the original and two repeats.</value>
         public int repeats {
             get {
-                return ms;
+                return _repeats;
             }
             set {
-                ms = value;
+                _repeats = value;
             }
         }
 
