@@ -505,10 +505,9 @@ namespace GP2GP
             } catch { };
             var ers = from er in drug.Elements(ns + "entryRelationship") select er;
             foreach (XElement er in ers) {
-                XElement a = (XElement)er;
                 try {
                     // Entry relationships that do not parse into an Extra are skipped silently.
-                    Extra extra = new Extra(a);
+                    Extra extra = new Extra(er);
                     if (extra.code.codeSystem == "2.16.840.1.113883.2.18.22") {
                         switch (extra.code.code) {
                             case "DRUG_STATUS": string s = String.IsNullOrEmpty(extra.codedValue.displayName) ? extra.codedValue.originalText : extra.codedValue.displayName;
@@ -530,7 +529,7 @@ namespace GP2GP
                 } catch { };
             }
             foreach (XElement er in entryRel) {
-                XElement xDrug = (XElement)er;
+                XElement xDrug = er;
                 // The first child of each entryRelationship is cast to XElement, so a leading text
                 // or comment node throws here uncaught.
                 XElement valEl = (XElement)xDrug.FirstNode;
