@@ -499,7 +499,7 @@ namespace GP2GP
 
             try {
                 // Exactly one supply quantity must exist, otherwise the supply keeps its defaults.
-                XElement supp = (from der in drug.Descendants(ns + "entryRelationship").Descendants(ns + "supply").Descendants(ns + "quantity") select der).Single();
+                XElement supp = (from quantity in drug.Descendants(ns + "entryRelationship").Descendants(ns + "supply").Descendants(ns + "quantity") select quantity).Single();
                 supply.unit = supp.Attribute("unit").Value.ToString();
                 supply.quantity = Int32.Parse(supp.Attribute("value").Value.ToString());
             } catch { };
