@@ -1460,7 +1460,7 @@ LEFT OUTER JOIN dbo.[u_ds] on ([u_ds].[dsid] = dbo.[u_transact].[fk_ds_dsid])";
                             // each run queries the database at most once per unloaded link.
                             if (!_linkedQuoteSet.TryGetValue(link.Value, out result)) {
                                 // Asks the database whether the transaction leads to a quote.
-                                result = op(link.Value);
+                                result = IsTransactionLinkedToQuote(link.Value);
                                 _linkedQuoteSet.Add(link.Value, result);
                             }
                             return result;
@@ -1701,7 +1701,7 @@ LEFT OUTER JOIN dbo.[u_ds] on ([u_ds].[dsid] = dbo.[u_transact].[fk_ds_dsid])";
             }
         }
 
-        internal static bool op(int transactionid) {
+        internal static bool IsTransactionLinkedToQuote(int transactionid) {
 
             bool returnValue = false;
             "exec dbo.IsLinkedToQuote".with("", delegate (IDataReader r) {
