@@ -269,7 +269,7 @@ namespace quariria.fhir
 
             // Some FHIRAddresses use commas between all 4/5 parts, instead of spaces
             // so treat commas as a space
-            bool str0 = false, str1 = false, str2 = false, str3 = false, str4 = false;
+            bool part0HasDigit = false, part1HasDigit = false, part2HasDigit = false, part3HasDigit = false, part4HasDigit = false;
             string[] strSplit;
             // With commas present, the split drops empty entries, so repeated separators are
             // collapsed. A plain space split keeps empty entries.
@@ -291,7 +291,7 @@ namespace quariria.fhir
                 {
                     if (char.IsDigit(ch))
                     {
-                        str0 = true;
+                        part0HasDigit = true;
                         break;
                     }
                 }
@@ -304,7 +304,7 @@ namespace quariria.fhir
                 {
                     if (char.IsDigit(ch))
                     {
-                        str1 = true;
+                        part1HasDigit = true;
                         break;
                     }
                 }
@@ -317,7 +317,7 @@ namespace quariria.fhir
                 {
                     if (char.IsDigit(ch))
                     {
-                        str2 = true;
+                        part2HasDigit = true;
                         break;
                     }
                 }
@@ -330,7 +330,7 @@ namespace quariria.fhir
                 {
                     if (char.IsDigit(ch))
                     {
-                        str3 = true;
+                        part3HasDigit = true;
                         break;
                     }
                 }
@@ -343,7 +343,7 @@ namespace quariria.fhir
                 {
                     if (char.IsDigit(ch))
                     {
-                        str4 = true;
+                        part4HasDigit = true;
                         break;
                     }
                 }
@@ -351,29 +351,29 @@ namespace quariria.fhir
 
             // create name and numberstring based on digit found
             // a space was striped out by the split
-            if (str0)
+            if (part0HasDigit)
             {
                 returnValue.Numbers = strSplit[0];
             }
 
             // Each later flag overwrites Numbers, so the last word containing a digit decides
             // where the number part ends.
-            if (str1)
+            if (part1HasDigit)
             {
                 returnValue.Numbers = strSplit[0] + " " + strSplit[1];
             }
 
-            if (str2)
+            if (part2HasDigit)
             {
                 returnValue.Numbers = strSplit[0] + " " + strSplit[1] + " " + strSplit[2];
             }
 
-            if (str3)
+            if (part3HasDigit)
             {
                 returnValue.Numbers = strSplit[0] + " " + strSplit[1] + " " + strSplit[2] + " " + strSplit[3];
             }
 
-            if (str4)
+            if (part4HasDigit)
             {
                 returnValue.Numbers = strSplit[0] + " " + strSplit[1] + " " + strSplit[2] + " " + strSplit[3] + " " + strSplit[4];
             }
@@ -382,22 +382,22 @@ namespace quariria.fhir
             // ones.
             if (strSplit.Length >= 1)
             {
-                returnValue.Name = str0 ? "" : strSplit[0];
+                returnValue.Name = part0HasDigit ? "" : strSplit[0];
             }
 
             if (strSplit.Length >= 2)
             {
-                if (str0)
+                if (part0HasDigit)
                 {
                     returnValue.Name = strSplit[1];
                 }
 
-                if (str1)
+                if (part1HasDigit)
                 {
                     returnValue.Name = "";
                 }
 
-                if (!str0 && !str1 && !str2)
+                if (!part0HasDigit && !part1HasDigit && !part2HasDigit)
                 {
                     returnValue.Name = strSplit[0] + " " + strSplit[1];
                     returnValue.Name = returnValue.Name.Trim();
@@ -406,22 +406,22 @@ namespace quariria.fhir
 
             if (strSplit.Length >= 3)
             {
-                if (str0)
+                if (part0HasDigit)
                 {
                     returnValue.Name = strSplit[1] + " " + strSplit[2];
                 }
 
-                if (str1)
+                if (part1HasDigit)
                 {
                     returnValue.Name = strSplit[2];
                 }
 
-                if (str2)
+                if (part2HasDigit)
                 {
                     returnValue.Name = "";
                 }
 
-                if (!str0 && !str1 && !str2)
+                if (!part0HasDigit && !part1HasDigit && !part2HasDigit)
                 {
                     returnValue.Name = strSplit[0] + " " + strSplit[1] + " " + strSplit[2];
                     returnValue.Name = returnValue.Name.Trim();
@@ -430,27 +430,27 @@ namespace quariria.fhir
 
             if (strSplit.Length >= 4)
             {
-                if (str0)
+                if (part0HasDigit)
                 {
                     returnValue.Name = strSplit[1] + " " + strSplit[2] + " " + strSplit[3];
                 }
 
-                if (str1)
+                if (part1HasDigit)
                 {
                     returnValue.Name = strSplit[2] + " " + strSplit[3];
                 }
 
-                if (str2)
+                if (part2HasDigit)
                 {
                     returnValue.Name = strSplit[3];
                 }
 
-                if (str3)
+                if (part3HasDigit)
                 {
                     returnValue.Name = "";
                 }
 
-                if (!str0 && !str1 && !str2 && !str3)
+                if (!part0HasDigit && !part1HasDigit && !part2HasDigit && !part3HasDigit)
                 {
                     returnValue.Name = strSplit[0] + " " + strSplit[1] + " " + strSplit[2] + " " + strSplit[3];
                     returnValue.Name = returnValue.Name.Trim();
@@ -459,32 +459,32 @@ namespace quariria.fhir
 
             if (strSplit.Length >= 5)
             {
-                if (str0)
+                if (part0HasDigit)
                 {
                     returnValue.Name = strSplit[1] + " " + strSplit[2] + " " + strSplit[3] + " " + strSplit[4];
                 }
 
-                if (str1)
+                if (part1HasDigit)
                 {
                     returnValue.Name = strSplit[2] + " " + strSplit[3] + " " + strSplit[4];
                 }
 
-                if (str2)
+                if (part2HasDigit)
                 {
                     returnValue.Name = strSplit[3] + " " + strSplit[4];
                 }
 
-                if (str3)
+                if (part3HasDigit)
                 {
                     returnValue.Name = strSplit[4];
                 }
 
-                if (str4)
+                if (part4HasDigit)
                 {
                     returnValue.Name = "";
                 }
 
-                if (!str0 && !str1 && !str2 && !str3 && !str4)
+                if (!part0HasDigit && !part1HasDigit && !part2HasDigit && !part3HasDigit && !part4HasDigit)
                 {
                     returnValue.Name = strSplit[0] + " " + strSplit[1] + " " + strSplit[2] + " " + strSplit[3] + " " + strSplit[4];
                     returnValue.Name = returnValue.Name.Trim();

@@ -965,15 +965,15 @@ namespace quariria.fin
                 "",
                 (IDataReader r) =>
                 {
-                    EftposTerminal? taxi = FindById(DatabaseExtensions.to<int?>("eftposterminalid", r));
+                    EftposTerminal? terminal = FindById(DatabaseExtensions.to<int?>("eftposterminalid", r));
 
-                    if (taxi == null)
+                    if (terminal == null)
                     {
-                        taxi = Add(DatabaseExtensions.to<int?>("eftposterminalid", r), (DatabaseExtensions.to<string>("name", r)??"").Trim());
+                        terminal = Add(DatabaseExtensions.to<int?>("eftposterminalid", r), (DatabaseExtensions.to<string>("name", r)??"").Trim());
                     }
 
-                    taxi.Name = (DatabaseExtensions.to<string>("name", r) ?? "").Trim();
-                    taxi.Dirty = false;
+                    terminal.Name = (DatabaseExtensions.to<string>("name", r) ?? "").Trim();
+                    terminal.Dirty = false;
                 }
             );
             Sort();

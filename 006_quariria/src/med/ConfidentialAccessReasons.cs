@@ -79,17 +79,17 @@ namespace quariria.med
                     {
                         while (r.Read())
                         {
-                            int dataRelationshipStatusId = (int)r["confidentialaccessreasonid"];
+                            int reasonId = (int)r["confidentialaccessreasonid"];
                             // A null name in the table is shown as an empty string.
                             string name = r["name"] == DBNull.Value ? "" : ((string)r["name"]);
 
-                            ConfidentialAccessReason dataRelationshipStatus = FindById(dataRelationshipStatusId);
+                            ConfidentialAccessReason reason = FindById(reasonId);
 
-                            if (dataRelationshipStatus == null)
-                                dataRelationshipStatus = Add(dataRelationshipStatusId, name);
+                            if (reason == null)
+                                reason = Add(reasonId, name);
 
-                            dataRelationshipStatus.Name = name;
-                            dataRelationshipStatus.Dirty = false;
+                            reason.Name = name;
+                            reason.Dirty = false;
                         }
                     }
                 }

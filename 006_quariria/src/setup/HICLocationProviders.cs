@@ -52,13 +52,13 @@ namespace quariria.setup
 			this.Clear();
 			// Status 0 counts as active; only active providers tied to this location, either
 			// directly or through their payee provider's location, enter the list.
-			foreach (Provider thing in Providers.All) {
-				if (thing.Status == 0) {
-					if ((thing.HICLocationId == _hiclocId) || 
-					     ((thing.HICPayeeProvider != null) && (thing.HICPayeeProvider.HICLocationId == _hiclocId))
+			foreach (Provider provider in Providers.All) {
+				if (provider.Status == 0) {
+					if ((provider.HICLocationId == _hiclocId) || 
+					     ((provider.HICPayeeProvider != null) && (provider.HICPayeeProvider.HICLocationId == _hiclocId))
 					    ) {
-						List.Add(thing);
-						IdHash.Add(thing.Id, thing);
+						List.Add(provider);
+						IdHash.Add(provider.Id, provider);
 					}
 				}
 			}
@@ -101,7 +101,7 @@ namespace quariria.setup
 			Regex regex = MatchesRegex(match);
 			// The result keeps the same location id, so a Refresh on it reloads the same location.
 			HICLocationProviders l = new HICLocationProviders(null, _hiclocId);
-			foreach (Provider thing in List)
+			foreach (Provider provider in List)
 			{
 				bool add = false;
 				switch (type)
@@ -110,31 +110,31 @@ namespace quariria.setup
 						switch (match)
 						{
 							case "Active":
-								add = (thing.Status == 0);
+								add = (provider.Status == 0);
 								break;
 							case "Inactive":
-								add = (thing.Status == 1);
+								add = (provider.Status == 1);
 								break;
 							// "All" accepts status 0 and 1 alone.
 							case "All":
-								add = (thing.Status < 2);
+								add = (provider.Status < 2);
 								break;
 						}
 						break;
 					case "Name":
-						add = regex.IsMatch(thing.Name.Trim().ToUpper()) ||
-							thing.Name.Replace(",", "").Trim().ToUpper().StartsWith(match.ToUpper()) ||
-							thing.Name.Replace(",", "").Trim().ToUpper().Contains(" "+match.ToUpper());
+						add = regex.IsMatch(provider.Name.Trim().ToUpper()) ||
+							provider.Name.Replace(",", "").Trim().ToUpper().StartsWith(match.ToUpper()) ||
+							provider.Name.Replace(",", "").Trim().ToUpper().Contains(" "+match.ToUpper());
 						break;
 					case "Description":
-						add = regex.IsMatch(thing.Description.ToUpper()) ||
-							thing.Description.ToUpper().Contains(match.ToUpper());
+						add = regex.IsMatch(provider.Description.ToUpper()) ||
+							provider.Description.ToUpper().Contains(match.ToUpper());
 						break;
 				}
 				if (add)
 				{
-					l.List.Add(thing);
-					l.IdHash.Add(thing.Id, thing);
+					l.List.Add(provider);
+					l.IdHash.Add(provider.Id, provider);
 				}
 			}
 			return l;
@@ -147,8 +147,8 @@ namespace quariria.setup
 		public override ColumnType[] ColumnTypes(int columnMode) { return new ColumnType[] { ColumnType.Text, ColumnType.Text }; }
 		
 		// 'Table' contents methods
-		public override Colour GetBackColour(int i, int j) { int cole = ((Provider)List[j]).BackColor; return (cole >= 0) ? SystemColours.Window : Colour.FromArgb(cole); }
-		public override Colour GetForeColour(int i, int j) { int cole = ((Provider)List[j]).ForeColor; return (cole >= 0) ? SystemColours.WindowText : Colour.FromArgb(cole); }
+		public override Colour GetBackColour(int i, int j) { int colour = ((Provider)List[j]).BackColor; return (colour >= 0) ? SystemColours.Window : Colour.FromArgb(colour); }
+		public override Colour GetForeColour(int i, int j) { int colour = ((Provider)List[j]).ForeColor; return (colour >= 0) ? SystemColours.WindowText : Colour.FromArgb(colour); }
 
 	}
 

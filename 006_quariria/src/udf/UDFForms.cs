@@ -315,11 +315,11 @@ namespace quariria.udf
         /// </summary>
         public UDFForm GetMainKiosk()
         {
-            foreach (UDFForm kud in this)
+            foreach (UDFForm form in this)
             {
-                if (kud.Type == "KM")
+                if (form.Type == "KM")
                 {
-                    return kud;
+                    return form;
                 }
             }
             return null;

@@ -705,26 +705,26 @@ LEFT OUTER JOIN dbo.[u_ds] on ([u_ds].[dsid] = dbo.[u_transact].[fk_ds_dsid])";
         }
 
         private string CalculateSplitBy(SummaryItem item, SummarySplitBy splitBy) {
-            string sql = "";
+            string split = "";
             // Nothing returns an empty string, so all rows share one split.
-            if (splitBy == SummarySplitBy.Nothing) sql = "";
+            if (splitBy == SummarySplitBy.Nothing) split = "";
             else if (splitBy == SummarySplitBy.Category) {
-                sql = item.ItemCategory ?? "";
+                split = item.ItemCategory ?? "";
                 // Rows without a category get a label so they still sort and group together.
-                if (sql == "") sql = "(no category)";
+                if (split == "") split = "(no category)";
             } else if (splitBy == SummarySplitBy.Provider) {
                 Provider provider = Providers.All.FindById(item.ProviderId);
-                sql = provider == null ? "" : provider.Name + provider.LocationDescription;
+                split = provider == null ? "" : provider.Name + provider.LocationDescription;
             } else if (splitBy == SummarySplitBy.Revenue) {
-                RevenueAccount where = RevenueAccounts.All.FindById(item.RevenueId);
-                sql = where == null ? "" : where.Name;
+                RevenueAccount revenue = RevenueAccounts.All.FindById(item.RevenueId);
+                split = revenue == null ? "" : revenue.Name;
             } else if (splitBy == SummarySplitBy.Location) {
                 Provider provider = Providers.All.FindById(item.ProviderId);
-                sql = provider == null ? "" : provider.LocationDescription;
+                split = provider == null ? "" : provider.LocationDescription;
             } else if (splitBy == SummarySplitBy.ProviderGroup) {
-                sql = item.ProviderGroup;
+                split = item.ProviderGroup;
             }
-            return sql;
+            return split;
         }
 
         private decimal CalculateGSTProRata(decimal gst, decimal total) {
