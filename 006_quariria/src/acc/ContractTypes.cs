@@ -176,12 +176,11 @@ namespace quariria.acc
 
 		public override string[] ToStringArray(int columnMode)
 		{
-			string[] fred = {
+			return new string[] {
 				_subsidiser,
 				_cType,
 				_contractClass
 			};
-			return fred;
 		}
 	}
 }
