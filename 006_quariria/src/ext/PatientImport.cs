@@ -1112,9 +1112,9 @@ namespace quariria.ext
         }
 
         /*
-              Note cycle of care information is held in u_res_pat see #142937 and #142936
+              Note cycle of care information is held in u_res_pat
               Note diabetes has its own type of test cycle
-              Using DBCC FLUSHPROCINDB I worked out this query was critical for the timeout performance see #137914
+              Using DBCC FLUSHPROCINDB I worked out this query was critical for the timeout performance
 
               Note effectively I am overlaying a recycle count onto a test based on due date and import order changes this.
               That is an ordering of the data captured and thus recorded by the system.

@@ -668,7 +668,7 @@ namespace quariria.fin
             _itemFeeScalersProviders = new ItemFeeScalersProviders(this);
             _itemSubsidisersProviders = new ItemSubsidisersProviders(this);
         }
-        // only use for use when reading from root from db as in bug 3157
+        // only use for use when reading from root from db
         public ChargeItem(int? key, string code, string name)
         {
             _id = key;
@@ -2374,11 +2374,11 @@ namespace quariria.fin
                         flavour = provider.ProviderType.Flavour.Substring(0, 1);
                     }
                 }
-                if (flavour == "G")  // General services, hospital ticket n16 0317
+                if (flavour == "G")  // General services, hospital
                 {
                     item_type = "O";
                 }
-                else if (flavour == "S") // Physiotherapist ticket n16 0317
+                else if (flavour == "S") // Physiotherapist
                 {
                     item_type = flavour;
                 }
@@ -2629,7 +2629,7 @@ namespace quariria.fin
                         break;
                 }
             }
-            else if (columnMode == 4 || columnMode == 5) // ticket #955240431 - Stock Adjustment 23-05-17
+            else if (columnMode == 4 || columnMode == 5) // Stock Adjustment
             {
                 return base.ToCell(columnMode, columnIndex);
             }
