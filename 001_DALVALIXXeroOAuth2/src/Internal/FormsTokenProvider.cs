@@ -35,7 +35,7 @@ namespace DALVALIX.Xero.OAuth2.Internal
 
             // The handler captures this call's login info, so the exchange checks the state and
             // sends the verifier made for this same URL.
-            var handler = new AuthFlowHandler<XeroToken>(async (uri, y) => await client.ExchangeForToken(uri, login, y).ConfigureAwait(false));
+            var handler = new AuthFlowHandler<XeroToken>(async (uri, token) => await client.ExchangeForToken(uri, login, token).ConfigureAwait(false));
             using (var loginForm = new LoginForm(options, handler))
             {
                 // The form is awaited before the handler result, so the result is read only after
