@@ -186,9 +186,7 @@ namespace DALVALIX.Xero.OAuth2.Internal
                         throw new HttpRequestException(responseText);
                     }
 
-                    var tenants = responseText.DeserializeJson<XeroTenant[]>();
-
-                    return tenants;
+                    return responseText.DeserializeJson<XeroTenant[]>();
                 }
             }
         }
@@ -232,14 +230,12 @@ namespace DALVALIX.Xero.OAuth2.Internal
         /// <returns>UriBuilder.</returns>
         private static UriBuilder GetAuthorizeUri()
         {
-            var builder = new UriBuilder
+            return new UriBuilder
             {
                 Host = AuthorizeHost,
                 Scheme = "https",
                 Path = AuthorizePath,
             };
-
-            return builder;
         }
 
         private void AddBasicAuth(HttpRequestMessage request)
