@@ -34,7 +34,7 @@ internal unsafe partial class Module1
     // Thread data: the document that info and load open, kept until L_FreeThreadData.
     [ThreadStatic] private static PdfReadDocument threadDocument;
 
-    internal static sbyte* amv(sbyte* _Str, sbyte* _SubStr)
+    internal static sbyte* FindSubstring(sbyte* _Str, sbyte* _SubStr)
     {
         for (; ; _Str++)
         {

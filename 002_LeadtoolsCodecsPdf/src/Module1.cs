@@ -43,11 +43,11 @@ internal unsafe partial class Module1
         }
 
         /// <summary>
-        /// Forwards to amv so code written against the C runtime name keeps compiling unchanged.
+        /// Forwards to FindSubstring so code written against the C runtime name keeps compiling unchanged.
         /// </summary>
         internal static sbyte* strstr(sbyte* _Str, sbyte* _SubStr)
         {
-            return amv(_Str, _SubStr);
+            return FindSubstring(_Str, _SubStr);
         }
         internal static void memset(tagBITMAPINFOHEADER* dest, int c, uint count)
         {
