@@ -2438,7 +2438,7 @@ namespace quariria.ext
                     // provider and addressed to no one. Both referTo 0 and the MinValue action
                     // date become null in AddCorrespondence.
                     var letterId = AddCorrespondence(masterId, null, reportDate, (samePractice ? reportDate : DateTime.Now), actionDate, (int)referTo, (int)referFrom,
-                        0, (int)1, subject, letterStatus, epc.Element("SURNAME").ValueOrEmptyString().Trim() + " " + epc.Element("FIRSTNAME").ValueOrEmptyString().Trim(), false, "Correspondence", 2);
+                        0, 1, subject, letterStatus, epc.Element("SURNAME").ValueOrEmptyString().Trim() + " " + epc.Element("FIRSTNAME").ValueOrEmptyString().Trim(), false, "Correspondence", 2);
                     documents.Letters.SaveRtf(letterId, payload);
                 }
                 else
@@ -2446,7 +2446,7 @@ namespace quariria.ext
                     PatientExportHelper.SaveContentAsImage(payload, masterId, imageId =>
                     {
                         AddCorrespondence(masterId, imageId, reportDate, (samePractice ? reportDate : DateTime.Now), actionDate, (int)referTo, (int)referFrom,
-                            0, (int)1, subject, letterStatus, epc.Element("SURNAME").ValueOrEmptyString().Trim() + " " + epc.Element("FIRSTNAME").ValueOrEmptyString().Trim(), false, "Correspondence", 1);
+                            0, 1, subject, letterStatus, epc.Element("SURNAME").ValueOrEmptyString().Trim() + " " + epc.Element("FIRSTNAME").ValueOrEmptyString().Trim(), false, "Correspondence", 1);
                     });
                 }
             }

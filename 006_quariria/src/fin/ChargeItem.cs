@@ -1246,14 +1246,14 @@ namespace quariria.fin
             // Items in group "I5" get the full fee rounded to cents, with no 95% factor.
             if(_group.ToString() == "I5")
             {
-                decAmount = (decimal)Math.Round(fee, 2);
+                decAmount = Math.Round(fee, 2);
             }
             else
             {
                 if (noRounding)
                 {
                     //don't round, billing does the rounding !
-                    decAmount = (decimal)Math.Round(fee, 2);
+                    decAmount = Math.Round(fee, 2);
                 }
                 else
                 {
