@@ -130,7 +130,7 @@ namespace ePrescribing
 
             // The readable text is ordered by sequence number, while the coded entries keep
             // insertion order; the two can list items differently.
-            foreach (PrescriptionItem rItem in _items.OrderBy(dsd => dsd.sequenceNumber))
+            foreach (PrescriptionItem rItem in _items.OrderBy(item => item.sequenceNumber))
             {
                 // Optional rows come from helpers that return null for absent values; LINQ to XML
                 // ignores null content, so those rows are simply left out.
@@ -233,7 +233,7 @@ namespace ePrescribing
                             new XElement(ns + "th", "Dispenser Org"),
                             new XElement(ns + "th", "Pharmacy Notes"))),
                     new XElement(ns + "tbody",
-                        pItem.dispenses.OrderBy(dsd => dsd.supplyNumber)
+                        pItem.dispenses.OrderBy(dispense => dispense.supplyNumber)
                                 .Select(disp => new XElement(ns + "tr",
                                   new XElement(ns + "td", disp.dispenseDate.ToString("dd/MM/yyyy")),
                                   new XElement(ns + "td", getTextFromDrugCode(disp.code)),
@@ -330,7 +330,7 @@ namespace ePrescribing
             // errors follow the section's own in sequence-number order.
             _errors.Clear();
             base.Validate();
-            foreach (PrescriptionItem item in _items.OrderBy(dsd => dsd.sequenceNumber))
+            foreach (PrescriptionItem item in _items.OrderBy(item => item.sequenceNumber))
             {
                 item.Validate();
                 _errors.AddRange(item.errors);

@@ -263,7 +263,7 @@ namespace ePrescribing
 				throw new Exception("Outgoing Message Folder: name supplied does not exist");
 			}
 			int ct = 0;
-			foreach (PrescriptionItem pri in (from dsd in prescriptionDocument.prescription.items orderby dsd.sequenceNumber select dsd))
+			foreach (PrescriptionItem pri in (from item in prescriptionDocument.prescription.items orderby item.sequenceNumber select item))
 			{
 				ct ++;
 				if (pri.sequenceNumber != ct)
