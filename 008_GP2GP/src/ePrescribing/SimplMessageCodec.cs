@@ -926,12 +926,12 @@ namespace ePrescribing
 			}
 
 			XDocument cda = pIbuild.Render();
-			XElement cdaStr = cda.Element(cdaNamespace + "ClinicalDocument");
+			XElement cdaElement = cda.Element(cdaNamespace + "ClinicalDocument");
 
 			// 16-byte AES key from the encryption key
 			var encryptKeyIVstring = Encoding.ASCII.GetBytes(encryptionKey);
 			// use it for both KEY and IV
-			string encrypt = EncryptDataAES(cdaStr.ToString(), encryptKeyIVstring, encryptKeyIVstring);
+			string encrypt = EncryptDataAES(cdaElement.ToString(), encryptKeyIVstring, encryptKeyIVstring);
 
 			XCData crypt = new XCData(encrypt);
 			return crypt;
@@ -940,8 +940,8 @@ namespace ePrescribing
 		private XElement CDA_UnencryptedBuilder(PrescriptionDocument pDoc)
 		{
 			XDocument cda = pDoc.Render();
-			XElement cdaStr = cda.Element(cdaNamespace + "ClinicalDocument");
-			return cdaStr;
+			XElement cdaElement = cda.Element(cdaNamespace + "ClinicalDocument");
+			return cdaElement;
 		}
 		#endregion
 
