@@ -11,9 +11,7 @@ namespace GP2GP
             // written.
             if (string.IsNullOrEmpty(value)) return null;
 
-            XAttribute rtn = new XAttribute(name, value);
-
-            return rtn;
+            return new XAttribute(name, value);
         }
 
         /// <summary>

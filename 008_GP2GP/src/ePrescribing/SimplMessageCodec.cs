@@ -755,8 +755,7 @@ namespace ePrescribing
 
 		private XElement HIE_LastDispensedItem_Builder(PrescriptionItem item)
 		{
-			XElement unit = null;
-			return unit;
+			return null;
 		}
 
 		private XElement HIE_Endorsement_Builder(ePrescribing.Endorsement end)
@@ -933,8 +932,7 @@ namespace ePrescribing
 			// use it for both KEY and IV
 			string encrypt = EncryptDataAES(cdaElement.ToString(), encryptKeyIVstring, encryptKeyIVstring);
 
-			XCData crypt = new XCData(encrypt);
-			return crypt;
+			return new XCData(encrypt);
 		}
 
 		private XElement CDA_UnencryptedBuilder(PrescriptionDocument pDoc)
