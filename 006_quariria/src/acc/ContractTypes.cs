@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Text.RegularExpressions;
 using quariria.model;
@@ -32,7 +31,7 @@ namespace quariria.acc
 		{
 			LastLoaded = DateTime.Now;
 			DoBeginUpdate();
-			HashSet<ContractType> seen = new();
+			ResetFlagged();
 
 			"select * from [dbo].[r_contrtyp] where [status] = 0".with("", (IDataReader r) => {
 				//ContractTypeId
@@ -45,12 +44,11 @@ namespace quariria.acc
 				ctype.Subsidiser = r.to<string>("subsidiser") ?? "";
 				ctype.Ctype = r.to<string>("conttype") ?? "";
 				ctype.ContractClass = r.to<string>("contclass") ?? "";
-				seen.Add(ctype);
+				ctype.Flagged = true;
 			});
 			for (int i = List.Count - 1; i >= 0; i--) {
-				ContractType old = (ContractType)List[i];
-				if (!seen.Contains(old)) {
-					IdHash.Remove(old.Id);
+				if (!List[i].Flagged) {
+					IdHash.Remove(List[i].Id);
 					List.RemoveAt(i);
 				}
 			}

@@ -48,7 +48,7 @@ namespace quariria.setup
         {
 			LastLoaded = DateTime.Now;
 			DoBeginUpdate();
-			HashSet<Country> seen = new HashSet<Country>();
+			ResetFlagged();
 
 			lanvevel.DatabaseExtensions.with(
 				@"
@@ -84,15 +84,14 @@ namespace quariria.setup
 				// r.to<int> handles it, and that may throw.
 				item.SaccCode = r.to<int>("sacccode").ToString();
 				item.Dirty = false;
-				seen.Add(item);
+				item.Flagged = true;
 			}
 			);
 			for (int i = List.Count - 1; i >= 0; i--)
 			{
-				Country old = (Country)List[i];
-				if (!seen.Contains(old))
+				if (!List[i].Flagged)
 				{
-					IdHash.Remove(old.Id);
+					IdHash.Remove(List[i].Id);
 					List.RemoveAt(i);
 				}
 			}
