@@ -78,7 +78,7 @@ namespace quariria.setup
                 from dbo.u_woption left outer join dbo.u_master on (u_master.[masterid] = u_woption.[kioskmasterid])
                 where u_woption.[iskiosk] = 1 and u_woption.[status] = 0 and u_woption.[loggedintimestamp] >= dateadd(second, -31, getdate())
             ";
-            HashSet<int?> seen = new HashSet<int?>();
+            ResetFlagged();
             sql.with("", (r) =>
             {
                 Kiosk k = FindById("woptionid".to<int>(r));
@@ -88,7 +88,7 @@ namespace quariria.setup
                     // the query are removed after the read.
                     k = Add("woptionid".to<int>(r), "name".to<string>(r)??"");
                 }
-                seen.Add(k.Id);
+                k.Flagged = true;
 
 
                 k.Name = "name".to<string>(r) ?? "";
@@ -104,7 +104,7 @@ namespace quariria.setup
                 // changed.
                 k.Dirty = false;
             });
-            foreach (Kiosk stale in List.Cast<Kiosk>().Where(x => !seen.Contains(x.Id)).ToList())
+            foreach (DataItem stale in List.Where(x => !x.Flagged).ToList())
             {
                 List.Remove(stale);
                 IdHash.Remove(stale.Id);
