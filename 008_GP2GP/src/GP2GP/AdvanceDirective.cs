@@ -54,7 +54,7 @@ namespace GP2GP
                 description =
                     (
                     from er in xAD.Descendants(ns + "entryRelationship").Descendants(ns + "act")
-                    where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "288790002"
+                    where er.safeElementAttributeValue(ns + "code", "code") == "288790002"
                     select er.Element(ns + "text").Value.ToString()
                 ).Single<string>();
             }

@@ -493,7 +493,7 @@ namespace GP2GP
             }
             try {
                 // Single() means that zero mixture acts, or more than one, leave mixture unset.
-                XElement mix = drug.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(mx => mx.Element(ns + "code") != null && (string)mx.Element(ns + "code").Attribute("code") == "272163001").Single();  // Mixture
+                XElement mix = drug.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(mx => mx.safeElementAttributeValue(ns + "code", "code") == "272163001").Single();  // Mixture
                 mixture = mix.Element(ns + "text").Value.ToString();
             } catch { }
 

@@ -89,7 +89,7 @@ namespace GP2GP
             // incoming - from entry/act where code = DIRN Direction
             try
             {
-                var direction = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(er => er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == DIRECTION_CODE).Select(er => er.Element(ns + "text").Value.ToString()).Single();
+                var direction = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(er => er.safeElementAttributeValue(ns + "code", "code") == DIRECTION_CODE).Select(er => er.Element(ns + "text").Value.ToString()).Single();
                 incoming = direction == "incoming" ? true : false;
             }
             catch { }
@@ -97,7 +97,7 @@ namespace GP2GP
             // sender -- from entry/act where code = SNDR Sender contained within a performer/assignedEntity
             try
             {
-                IEnumerable<XElement> senderNode = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Descendants(ns + "performer").Where(send => send.Attribute("typeCode").Value == "PRF" && send.Parent.Element(ns + "code") != null && (string)send.Parent.Element(ns + "code").Attribute("code") == SENDER_CODE);
+                IEnumerable<XElement> senderNode = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Descendants(ns + "performer").Where(send => send.Attribute("typeCode").Value == "PRF" && send.Parent.safeElementAttributeValue(ns + "code", "code") == SENDER_CODE);
                 foreach (XElement PRF in senderNode)
                 {
                     XElement assignedEntity = PRF;
@@ -109,7 +109,7 @@ namespace GP2GP
             // recipient
             try
             {
-                IEnumerable<XElement> recipientNode = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Descendants(ns + "performer").Where(send => send.Attribute("typeCode").Value == "PRF" && send.Parent.Element(ns + "code") != null && (string)send.Parent.Element(ns + "code").Attribute("code") == RECEIVER_CODE);
+                IEnumerable<XElement> recipientNode = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Descendants(ns + "performer").Where(send => send.Attribute("typeCode").Value == "PRF" && send.Parent.safeElementAttributeValue(ns + "code", "code") == RECEIVER_CODE);
                 foreach (XElement PRF in recipientNode)
                 {
                     XElement assignedEntity = PRF;
@@ -121,7 +121,7 @@ namespace GP2GP
             // documentDescription
             try
             {
-                description = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(er => er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == NAME_CODE).Select(er => er.Element(ns + "text").Value.ToString()).Single();
+                description = xCorresp.Descendants(ns + "entryRelationship").Descendants(ns + "act").Where(er => er.safeElementAttributeValue(ns + "code", "code") == NAME_CODE).Select(er => er.Element(ns + "text").Value.ToString()).Single();
             }
             catch { }
 

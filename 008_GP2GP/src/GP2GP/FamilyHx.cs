@@ -117,7 +117,7 @@ namespace GP2GP {
 			// before it.
 			try {
 				var comments = from ob in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation")
-							   where ob.Element(ns + "code") != null && (string)ob.Element(ns + "code").Attribute("code") == "288790002"
+							   where ob.safeElementAttributeValue(ns + "code", "code") == "288790002"
 							   select ob;
 				foreach (var com in comments) {
 					comment = com.Element(ns + "value").Value;

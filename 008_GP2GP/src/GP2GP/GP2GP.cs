@@ -101,7 +101,7 @@ namespace GP2GP
                 IEnumerable<XElement> entryRelationships = obs.Descendants(ns + "entryRelationship").Descendants<XElement>(ns + "observation");
                 var historyItems = from ob
                                    in entryRelationships
-                                   where (ob.Element(ns + "code") != null && (string)ob.Element(ns + "code").Attribute("code") == SOCIAL_HISTORY_ITEM_CODE)
+                                   where (ob.safeElementAttributeValue(ns + "code", "code") == SOCIAL_HISTORY_ITEM_CODE)
                                    select ob;
                 foreach (XElement historyItem in historyItems)
                 {
@@ -121,7 +121,7 @@ namespace GP2GP
 
                 var historyItems = from ob
                                    in entryRelationships
-                                   where (ob.Element(ns + "code") != null && (string)ob.Element(ns + "code").Attribute("code") == "288790002")
+                                   where (ob.safeElementAttributeValue(ns + "code", "code") == "288790002")
                                    select ob;
 
                 foreach (XElement historyItem in historyItems)

@@ -143,7 +143,7 @@ namespace GP2GP
                     .Descendants(ns + "act")
                     .Descendants(ns + "entryRelationship")
                     .Descendants(ns + "act")
-                    .Where(stat => stat.Parent.Parent.Element(ns + "code") != null && (string)stat.Parent.Parent.Element(ns + "code").Attribute("code") == "STATUS")
+                    .Where(stat => stat.Parent.Parent.safeElementAttributeValue(ns + "code", "code") == "STATUS")
                     .Select(stat => stat.Element(ns + "code")).Single();
                 status = new Utility.Code(status1);
             }
@@ -159,7 +159,7 @@ namespace GP2GP
                     .Descendants(ns + "act")
                     .Descendants(ns + "entryRelationship")
                     .Descendants(ns + "act")
-                    .Where(ind => ind.Parent.Parent.Element(ns + "code") != null && (string)ind.Parent.Parent.Element(ns + "code").Attribute("code") == "IND")
+                    .Where(ind => ind.Parent.Parent.safeElementAttributeValue(ns + "code", "code") == "IND")
                     .Select(ind => ind.Element(ns + "code")).Single();
                 indication = new Utility.Code(indication1);
             }

@@ -31,7 +31,7 @@ namespace GP2GP{
                 var cov = xPolicyAct
                     .Descendants(ns + "entryRelationship")
                     .Descendants(ns + "act")
-                    .Where(ind => ind.Element(ns + "code") != null && (string)ind.Element(ns + "code").Attribute("code") == "288790002")
+                    .Where(ind => ind.safeElementAttributeValue(ns + "code", "code") == "288790002")
                     .Select(ind => ind.Element(ns + "text"))
                     .Single();
                 coverage = cov.Value;
@@ -43,7 +43,7 @@ namespace GP2GP{
                 var ppNum = xPolicyAct
                     .Descendants(ns + "entryRelationship")
                     .Descendants(ns + "act")
-                    .Where(ind => ind.Element(ns + "code") != null && (string)ind.Element(ns + "code").Attribute("code") == "2.16.840.1.113883.2.18.19")
+                    .Where(ind => ind.safeElementAttributeValue(ns + "code", "code") == "2.16.840.1.113883.2.18.19")
                     .Select(ind => ind.Element(ns + "text"))
                     .Single();
                 parentPolicyNumber = ppNum.Value;

@@ -409,7 +409,7 @@ namespace GP2GP
 			{
 				// Descendants searches nested relationships too, so a status deeper down is also
 				// picked up; when several match, the last one wins.
-				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "26349005" select er))
+				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.safeElementAttributeValue(ns + "code", "code") == "26349005" select er))
 				{
 					XElement ox = ob;
 					Utility.Code valueCode = new Utility.Code(ox.Element(ns + "value"));
@@ -452,7 +452,7 @@ namespace GP2GP
 
 			try
 			{
-				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "445518008" select er))
+				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.safeElementAttributeValue(ns + "code", "code") == "445518008" select er))
 				{
 					XElement ox = ob;
 
@@ -463,7 +463,7 @@ namespace GP2GP
 
 			try
 			{
-				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "288790002" select er))
+				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.safeElementAttributeValue(ns + "code", "code") == "288790002" select er))
 				{
 					XElement ox = ob;
 					this.comment = ox.Element(ns + "value").Value;
@@ -473,7 +473,7 @@ namespace GP2GP
 
 			try
 			{
-				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "17162000" select er))
+				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.safeElementAttributeValue(ns + "code", "code") == "17162000" select er))
 				{
 					XElement ox = ob;
 					setConfidence(new Utility.Code(ox.Element(ns + "value")));
@@ -483,7 +483,7 @@ namespace GP2GP
 
 			try
 			{
-				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "362977000" select er))
+				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.safeElementAttributeValue(ns + "code", "code") == "362977000" select er))
 				{
 					XElement ox = ob;
 
@@ -494,7 +494,7 @@ namespace GP2GP
 
 			try
 			{
-				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.Element(ns + "code") != null && (string)er.Element(ns + "code").Attribute("code") == "246112005" select er))
+				foreach (XElement ob in (from er in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation") where er.safeElementAttributeValue(ns + "code", "code") == "246112005" select er))
 				{
 					XElement ox = ob;
 

@@ -166,7 +166,7 @@ namespace GP2GP
                 // The filter uses the same code that renderComment writes, so a rendered comment
                 // is found again when it is parsed. If several comments match, the last one wins.
                 var comments = from ob in xobservation.Descendants(ns + "entryRelationship").Descendants(ns + "observation")
-                               where ob.Element(ns + "code") != null && (string)ob.Element(ns + "code").Attribute("code") == "288790002" // observation comment
+                               where ob.safeElementAttributeValue(ns + "code", "code") == "288790002" // observation comment
                                select ob;
 
                 foreach (var item in comments)
