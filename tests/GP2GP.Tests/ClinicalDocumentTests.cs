@@ -88,6 +88,27 @@ namespace GP2GP.Tests
         }
 
         [Fact]
+        public void ReadRecordWithMissingPartsReportsOrMarksThem()
+        {
+            var xml = Samples.Record().Render();
+            xml.Root.Descendants(Hl7 + "assignedAuthoringDevice").Elements(Hl7 + "code").Remove();
+            xml.Root.Element(Hl7 + "component").AddBeforeSelf(new XElement(Hl7 + "participant", new XAttribute("typeCode", "IND"),
+                new XElement(Hl7 + "associatedEntity", new XAttribute("classCode", "NOK"))));
+            var file = Path.Combine(Samples.NewFolder(), "record.xml");
+            xml.Save(file);
+
+            var doc = new ClinicalDocument(file);
+            doc.Validate();
+
+            Assert.Contains(doc.allErrors, e => e.StartsWith("There was a parsing error"));
+            Assert.Equal("NI", doc.Render().Root.Descendants(Hl7 + "assignedAuthoringDevice").Elements(Hl7 + "code").Single().Attribute("nullFlavor").Value);
+
+            var noRecipient = new InformationRecipient(null);
+            noRecipient.Validate();
+            Assert.Equal(2, noRecipient.errors.Count);
+        }
+
+        [Fact]
         public void SchemaPassesARecordAndRejectsAnotherRoot()
         {
             var other = new XDocument(new XElement(Hl7 + "Prescription"));

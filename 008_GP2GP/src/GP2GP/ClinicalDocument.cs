@@ -408,7 +408,7 @@ namespace GP2GP {
             }
             else this._participants.Add(par);
 
-            _parsingErrors.AddRange(par.errors);
+            _parsingErrors.AddRange(par.parsingErrors);
           break;
 
           case "component":

@@ -50,13 +50,12 @@ namespace GP2GP
 
         public InformationRecipient(XElement xInformationRecipient)
         {
+            setup();
 
             if (xInformationRecipient != null)
             {
 
                 _XmlInformationRecipient = xInformationRecipient;
-
-                setup();
 
 		        try 
 		        {

@@ -55,10 +55,9 @@ namespace GP2GP.Utility
         /// <param name="xcode">The code element</param>
         public Code(XElement xcode)
         {
-            // For a null element setUp is skipped, so every property stays null, including
-            // nullFlavor.
-            if (xcode == null) return;
+            // A null element leaves the defaults from setUp, so the code renders as nullFlavor 'NI'.
             setUp();
+            if (xcode == null) return;
 
             nullFlavor = xcode.Attribute("nullFlavor").safeValue();
             if (String.IsNullOrEmpty(nullFlavor))
