@@ -56,6 +56,12 @@ namespace quariria.Tests
             Assert.Equal(new int?[] { 3 }, users.Filter("Initials", "a").List.Select(u => u.Id));
             Assert.Empty(users.Filter("Name", "mith").List);
             Assert.Null(users.Match("Name", "Jones"));
+
+            // MedicalProviders.Load puts the medical providers' users in the list as they are.
+            var providers = new MedicalProviders(null);
+            providers.AddItems(users.List.Take(2));
+            Assert.Same(users.FindById(7), providers.FindById(7));
+            Assert.Same(users.FindById(3), providers.FindByName("AB"));
         }
 
         [Fact]

@@ -118,16 +118,16 @@ namespace quariria.setup
 
 
         /// <summary>
-        /// Items here are Users, so casting to Provider will fail for any item that is found.
+        /// Items here are Users, so they are found as Users.
         /// </summary>
-        public Provider FindById(int? id)
+        public User FindById(int? id)
         {
-            return FindById<Provider>(id);
+            return FindById<User>(id);
         }
 
-        public Provider FindByName(string name)
+        public User FindByName(string name)
         {
-            return FindByName<Provider>(name);
+            return FindByName<User>(name);
         }
 
 
