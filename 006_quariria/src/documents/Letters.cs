@@ -38,14 +38,14 @@ namespace quariria.documents
 
         [DllImport(@"urlmon.dll", CharSet = CharSet.Auto)]
         static extern UInt32 FindMimeFromData(
-            UInt32 pBC,
+            IntPtr pBC,
             [MarshalAs(UnmanagedType.LPStr)] String pwzUrl,
             [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.U1, SizeParamIndex = 3)]
     byte[] pBuffer,
             UInt32 cbSize,
             [MarshalAs(UnmanagedType.LPStr)]String pwzMimeProposed,
             UInt32 dwMimeFlags,
-            out UInt32 ppwzMimeOut,
+            out IntPtr ppwzMimeOut,
             UInt32 dwReserverd
         );
 
@@ -61,10 +61,9 @@ namespace quariria.documents
             }
             try
             {
-                UInt32 mimeType;
-                FindMimeFromData(0, null, dataToCheck, 256, null, 0, out mimeType, 0);
+                System.IntPtr mimeTypePtr;
+                FindMimeFromData(IntPtr.Zero, null, dataToCheck, 256, null, 0, out mimeTypePtr, 0);
 
-                System.IntPtr mimeTypePtr = new IntPtr(mimeType);
                 string mime = Marshal.PtrToStringUni(mimeTypePtr);
                 Marshal.FreeCoTaskMem(mimeTypePtr);
 
@@ -239,7 +238,14 @@ namespace quariria.documents
 
         internal enum ConvertTxFilesTo : int { PDF, RTF }
 
-        public static string GetLetterContentAsBase64(int letterId) => GetLetterObject(letterId, ConvertTxFilesTo.PDF)?.Content ?? "";
+        public static string GetLetterContentAsBase64(int letterId)
+        {
+            // GetLetterObject holds RTF content as text, so it is encoded here to match the others.
+            var letter = GetLetterObject(letterId, ConvertTxFilesTo.PDF);
+            var content = letter.Content ?? "";
+            return string.Compare(letter.Extension, "RTF", StringComparison.OrdinalIgnoreCase) == 0 ?
+                Convert.ToBase64String(Encoding.UTF8.GetBytes(content)) : content;
+        }
 
         public static string GetRTFData(int letterId)
         {
