@@ -399,10 +399,9 @@ namespace quariria.MedicareClaiming.MWS
                 date = DateTime.Now;
             }
 
-            // A null StartDate is treated as yesterday and a null EndDate as tomorrow, relative to
-            // the server clock, so open-ended rows match dates close to now. Both bounds are
-            // exclusive.
-            string sql = "SELECT [eclipseIllnessId] , [Code], [NAME] FROM [dbo].[r_eclipseIllness] WHERE CASE WHEN [StartDate] is null THEN GetDate()-1 ELSE [StartDate] END < @date AND CASE WHEN [EndDate] is null THEN GetDate() + 1 ELSE [EndDate] END > @date Order by [Code] ";
+            // A null StartDate is treated as the day before the date and a null EndDate as the day
+            // after, so open-ended rows match every date. Both bounds are exclusive.
+            string sql = "SELECT [eclipseIllnessId] , [Code], [NAME] FROM [dbo].[r_eclipseIllness] WHERE CASE WHEN [StartDate] is null THEN @date-1 ELSE [StartDate] END < @date AND CASE WHEN [EndDate] is null THEN @date + 1 ELSE [EndDate] END > @date Order by [Code] ";
 
             lanvevel.DatabaseExtensions.Select(sql, r =>
             {
