@@ -234,8 +234,8 @@ namespace quariria.fin.ageddebtors
 		private string ItemJoin()
 		{
 			// Category filtering and the category join use either the item's own category or the
-			// category stored on the charge line, depending on _matchItemCategories.
-			return "left outer join dbo.u_itemcat on (u_itemcat.[itemcatid] = " + (_matchItemCategories ? "u_item" : "u_debtitem") + ".[fk_itemcat_itemcatid])";
+			// category stored on the charge line (di), depending on _matchItemCategories.
+			return "left outer join dbo.u_item on (u_item.[itemid] = di.[fk_item_itemid]) left outer join dbo.u_itemcat on (u_itemcat.[itemcatid] = " + (_matchItemCategories ? "u_item" : "di") + ".[fk_itemcat_itemcatid])";
 		}
 
 		private string ItemWhere()
@@ -243,15 +243,15 @@ namespace quariria.fin.ageddebtors
 			string s = "";
 			if (_itemCodesIDList != "")
 			{
-				s += " and (u_debtitem.[code] in (" + _itemCodesIDList.Trim(',') + "))";
+				s += " and (di.[code] in (" + _itemCodesIDList.Trim(',') + "))";
 			}
 			if (_materialsIDList != "")
 			{
-				s += " and (u_debtitem.[fk_item_itemid] in (" + _materialsIDList.Trim(',') + "))";
+				s += " and (di.[fk_item_itemid] in (" + _materialsIDList.Trim(',') + "))";
 			}
 			if (_categoriesIDList != "")
 			{
-				s += " and (" + (_matchItemCategories ? "u_item" : "u_debtitem") + ".[fk_itemcat_itemcatid] in (" + _categoriesIDList.Trim(',') + "))";
+				s += " and (" + (_matchItemCategories ? "u_item" : "di") + ".[fk_itemcat_itemcatid] in (" + _categoriesIDList.Trim(',') + "))";
 			}
 			return s;
 		}
@@ -344,13 +344,14 @@ namespace quariria.fin.ageddebtors
                 select
                     dt.[transactid], dt.[type], dt.[linktype], dt.[fk_link_transactid], dt.[master], dt.[note], dt.[number], dt.[fk_provider_providerid],
                     case when dt.[type] not in ('I', 'Q') then di.[fee] when di.[subaccount] = 1 then di.[surcharge] + di.[subsidy] else di.[surcharge] end as [fee],
-                    dt.[fk_revenue_revenueid], dt.[" + dateFieldName + @"], di.[debtitemid], m.[masterid], m.[type] as [mastertype],
+                    dt.[fk_revenue_revenueid], dt.[" + dateFieldName + @"], di.[debtitemid], di.[code] as [itemcode], u_itemcat.[name] as [itemcategory], m.[masterid], m.[type] as [mastertype],
                     m.[surname], m.[firstnames], m.[name], m.[filenumber], m.[ahstd], m.[ahphone], m.[stdphone], m.[phone], m.[mobilestd], m.[mobile], m.[warning],
                     case when exists (select * from u_transact tv where (tv.[type] = 'V') and (tv.[fk_link_transactid] = dt.[transactid]) and (tv.[status] = 0) and (tv.[" + dateFieldName + @"] <= " + localAgeingDate + @")) then 1 else 0 end as [hasreversals]
                 from
                     u_debtitem as di
                     inner join u_transact as dt on (dt.[transactid] = di.[fk_transact_transactid])
                     inner join u_master as m on (m.[masterid] = dt.[fk_master_masterid])
+                    " + ItemJoin() + @"
                 where
                     (dt.[" + dateFieldName + @"] <= " + localAgeingDate + @") and
                     ((dt.[status] = 0) or ((dt.[type] = 'R') and (dt.[linktype] = 'J') and exists (select * from u_transact tps where tps.[fk_link_transactid] = dt.[transactid] and tps.[type] = 'P' and tps.[linktype] = 'S'))) " + ItemWhere() + @"
@@ -405,6 +406,8 @@ namespace quariria.fin.ageddebtors
 						item.Warning = DatabaseExtensions.to<string>("warning", r);
 						item.TransactId = DatabaseExtensions.to<int>("transactid", r);
 						item.Date = DatabaseExtensions.to<DateTime>(dateFieldName, r);
+						item.ItemCode = DatabaseExtensions.to<string>("itemcode", r) ?? "";
+						item.ItemCategory = DatabaseExtensions.to<string>("itemcategory", r) ?? "";
 
 						if (masterType == "O")
 						{
@@ -474,7 +477,7 @@ namespace quariria.fin.ageddebtors
 			DatabaseExtensions.with(@"
                 select 
                     ct.[transactid], ct.[fk_provider_providerid], ct.[fk_revenue_revenueid], dt.[" + dateFieldName + @"], dt.[note],
-                    dt.[number], dt.[type] as [parentType], dt.[linktype] as [dlinktype], di.[debtitemid],
+                    dt.[number], dt.[type] as [parentType], dt.[linktype] as [dlinktype], di.[debtitemid], di.[code] as [itemcode], u_itemcat.[name] as [itemcategory],
                     ci.[creditemid], ci.[amount], ct.[type], ct.[linktype], m.[masterid], m.[type] as [mastertype], m.[surname], m.[firstnames],
                     m.[name], m.[filenumber], m.[ahstd], m.[ahphone], m.[stdphone], m.[phone], m.[mobilestd], m.[mobile], m.[warning],
                     case when exists (select * from u_transact tv where (tv.[type] = 'V') and (tv.[fk_link_transactid] = dt.[transactid]) and (tv.[status] = 0) and (tv.[" + dateFieldName + @"] <= " + localAgeingDate + @")) then 1 else 0 end as [hasreversals]
@@ -484,6 +487,7 @@ namespace quariria.fin.ageddebtors
                     inner join u_transact as ct on (ct.[transactid] = ci.[fk_transact_transactid])
                     inner join u_transact as dt on (dt.[transactid] = di.[fk_transact_transactid])
                     inner join u_master as m on (m.[masterid] = dt.[fk_master_masterid])
+                    " + ItemJoin() + @"
                 where
                     (ct.[" + dateFieldName + @"] <= " + localAgeingDate + @") and
                     ((ct.[status] = 0) or ((ct.[type] = 'P') and exists (select * from u_transact trj where trj.[fk_link_transactid] = ct.[transactid] and trj.[type] = 'R' and trj.[linktype] = 'J'))) " + ItemWhere() + @"
@@ -543,6 +547,8 @@ namespace quariria.fin.ageddebtors
 						item.Warning = DatabaseExtensions.to<string>("warning", r);
 						item.TransactId = DatabaseExtensions.to<int>("transactid", r);
 						item.Date = DatabaseExtensions.to<DateTime>(dateFieldName, r);
+						item.ItemCode = DatabaseExtensions.to<string>("itemcode", r) ?? "";
+						item.ItemCategory = DatabaseExtensions.to<string>("itemcategory", r) ?? "";
 
 						if (masterType == "O")
 						{
