@@ -106,6 +106,7 @@ namespace GP2GP.Tests
             var noRecipient = new InformationRecipient(null);
             noRecipient.Validate();
             Assert.Equal(2, noRecipient.errors.Count);
+            Assert.Equal("NA", new Author(null).Render(Hl7).Descendants(Hl7 + "code").Single().Attribute("nullFlavor").Value);
         }
 
         [Fact]

@@ -47,13 +47,12 @@ namespace GP2GP
             setup();
         }
         /// <summary>
-        /// A null element returns before setup, so every property stays null and the XmlAuthor
-        /// getter returns null too.
+        /// A null element leaves the setup defaults, and the XmlAuthor getter returns null.
         /// </summary>
         public Author(XElement xAuthor) {
+            setup();
             if (xAuthor == null) return;
             _XmlAuthor = xAuthor;
-            setup();
             // Any missing mandatory element (time, assignedAuthor, the authoring device or its
             // children) lands in the catch. Fields read before the failure keep their parsed
             // values and the rest keep the setup defaults.
