@@ -23,6 +23,14 @@ namespace GP2GP.Tests
             Assert.Equal(new DateTime(2024, 3, 4), doc.admissionDetails.dischargeDate);
             Assert.Equal("Abdominal pain", doc.presentingComplaint.items.Single().description);
             Assert.Equal("Appendicitis", doc.dischargeDiagnoses.items.Single().code.displayName);
+
+            XNamespace ns = "urn:hl7-org:v3";
+            var xml = XDocument.Load(file);
+            xml.Root.Element(ns + "component").AddBeforeSelf(new XElement(ns + "participant", new XAttribute("typeCode", "REF")));
+            xml.Save(file);
+            doc = new DischargeDocument(file);
+            doc.Validate();
+            Assert.Contains("Participant: Unspecified Parsing error", doc.allErrors);
         }
 
         [Fact]

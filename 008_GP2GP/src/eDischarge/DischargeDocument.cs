@@ -286,7 +286,7 @@ namespace eDischarge
                     case "participant":
                         ProviderParticipant part = new ProviderParticipant(x);
                         // The typeCode decides the slot: REF goes to referringProvider and PRCP to
-                        // usualGP. Any other code is dropped, but its errors are still collected.
+                        // usualGP. Any other code is dropped, but its parsing errors are still collected.
                         // A later participant with the same code replaces an earlier one.
                         if (part.typeCode == REFERRING_PROVIDER_TYPE_CODE)
                         {
@@ -296,7 +296,7 @@ namespace eDischarge
                         {
                             this.usualGP = part;
                         }
-                        this._parsingErrors.AddRange(part.errors);
+                        this._parsingErrors.AddRange(part.parsingErrors);
                         break;
                     case "relatedDocument":
                         this.relatedDocument = new RelatedDocument(x);
