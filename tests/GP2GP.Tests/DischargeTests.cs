@@ -9,6 +9,8 @@ namespace GP2GP.Tests
 {
     public class DischargeTests
     {
+        private static readonly XNamespace Hl7 = "urn:hl7-org:v3";
+
         [Fact]
         public void SavedSummaryReadsBackAndPassesChecks()
         {
@@ -24,9 +26,8 @@ namespace GP2GP.Tests
             Assert.Equal("Abdominal pain", doc.presentingComplaint.items.Single().description);
             Assert.Equal("Appendicitis", doc.dischargeDiagnoses.items.Single().code.displayName);
 
-            XNamespace ns = "urn:hl7-org:v3";
             var xml = XDocument.Load(file);
-            xml.Root.Element(ns + "component").AddBeforeSelf(new XElement(ns + "participant", new XAttribute("typeCode", "REF")));
+            xml.Root.Element(Hl7 + "component").AddBeforeSelf(new XElement(Hl7 + "participant", new XAttribute("typeCode", "REF")));
             xml.Save(file);
             doc = new DischargeDocument(file);
             doc.Validate();
@@ -49,16 +50,15 @@ namespace GP2GP.Tests
         [Fact]
         public void ProblemKeepsTheStatusOfItsStatusObservation()
         {
-            XNamespace ns = "urn:hl7-org:v3";
-            var observation = new XElement(ns + "observation",
-                new XElement(ns + "code", new XAttribute("code", "195967001"), new XAttribute("codeSystem", "2.16.840.1.113883.6.96"), new XAttribute("displayName", "Asthma")),
-                new XElement(ns + "entryRelationship", new XAttribute("typeCode", "REFR"),
-                    new XElement(ns + "observation", new XElement(ns + "code", new XAttribute("code", "26349005")), new XElement(ns + "value", new XAttribute("code", "90734009")))));
+            var observation = new XElement(Hl7 + "observation",
+                new XElement(Hl7 + "code", new XAttribute("code", "195967001"), new XAttribute("codeSystem", "2.16.840.1.113883.6.96"), new XAttribute("displayName", "Asthma")),
+                new XElement(Hl7 + "entryRelationship", new XAttribute("typeCode", "REFR"),
+                    new XElement(Hl7 + "observation", new XElement(Hl7 + "code", new XAttribute("code", "26349005")), new XElement(Hl7 + "value", new XAttribute("code", "90734009")))));
             var doc = Samples.Discharge();
             doc.problemList.AddItem(new ProblemListItem(observation));
 
-            var status = doc.Render().Descendants(ns + "entryRelationship").Elements(ns + "observation")
-                .Single(o => (string)o.Element(ns + "code").Attribute("code") == "26349005").Element(ns + "value");
+            var status = doc.Render().Descendants(Hl7 + "entryRelationship").Elements(Hl7 + "observation")
+                .Single(o => (string)o.Element(Hl7 + "code").Attribute("code") == "26349005").Element(Hl7 + "value");
             Assert.Equal("90734009", (string)status.Attribute("code"));
         }
 
